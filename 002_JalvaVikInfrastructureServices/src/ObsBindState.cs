@@ -1,0 +1,16 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using JalvaVik.Domain;
+using JalvaVik.Infrastructure.Data;
+
+namespace JalvaVik.Infrastructure.Services;
+
+/// <summary>
+/// Three states; the members are listed without values, so their numbers follow declaration order.
+/// </summary>
+public enum ObsBindState
+{
+    Bound,
+    Match,
+    Missing,
+}

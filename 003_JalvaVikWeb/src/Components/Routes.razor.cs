@@ -9,7 +9,7 @@ public class Routes : ComponentBase
         // Only routes declared in the assembly containing Program are found.
         __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Routing.Router>(0);
         __builder.AddComponentParameter(1, "AppAssembly", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Reflection.Assembly>(typeof(Program).Assembly));
-        __builder.AddAttribute(2, "Found", (global::Microsoft.AspNetCore.Components.RenderFragment<RouteData>)((routeData) => (__builder2) => {
+        __builder.AddAttribute(2, "Found", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.RouteData>)((routeData) => (__builder2) => {
             __builder2.OpenComponent<global::Microsoft.AspNetCore.Components.RouteView>(3);
             __builder2.AddComponentParameter(4, "RouteData", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RouteData>(routeData));
             // Pages that declare no layout of their own are wrapped in MainLayout.

@@ -130,7 +130,7 @@ public static class SceneMapper
             var b = tpl.Load(kind);
             // Kinds with no stored template are left out of the dictionary rather than sent as
             // null.
-            if (b is not null) t[kind] = new { html = b.Value.html, css = b.Value.css };
+            if (b is not null) t[kind] = new { html = b.Value.Html, css = b.Value.Css };
         }
         return t;
     }

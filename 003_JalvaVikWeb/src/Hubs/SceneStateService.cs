@@ -1,5 +1,3 @@
-using JalvaVik.Domain.Scenes;
-
 namespace JalvaVik.Web.Hubs;
 
 /// <summary>

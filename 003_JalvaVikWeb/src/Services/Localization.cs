@@ -10,18 +10,18 @@ namespace JalvaVik.Web.Services;
 /// </summary>
 public partial class Localization : ILocalization
 {
-    /// <summary>Supported cultures in menu order: language code → display name → native name.</summary>
-    public static readonly (string Code, string DisplayName, string NativeName)[] CultureList =
+    /// <summary>Supported cultures in menu order: language code → display name → native name → flag.</summary>
+    public static readonly (string Code, string DisplayName, string NativeName, string Flag)[] CultureList =
     [
-        ("en", "English", "English"),
-        ("tr", "Turkish", "Türkçe"),
-        ("ar", "Arabic", "العربية"),
-        ("fr", "French", "Français"),
-        ("de", "German", "Deutsch"),
-        ("es", "Spanish", "Español"),
-        ("it", "Italian", "Italiano"),
-        ("ja", "Japanese", "日本語"),
-        ("ru", "Russian", "Русский"),
+        ("en", "English", "English", "🇬🇧"),
+        ("tr", "Turkish", "Türkçe", "🇹🇷"),
+        ("ar", "Arabic", "العربية", "🇸🇦"),
+        ("fr", "French", "Français", "🇫🇷"),
+        ("de", "German", "Deutsch", "🇩🇪"),
+        ("es", "Spanish", "Español", "🇪🇸"),
+        ("it", "Italian", "Italiano", "🇮🇹"),
+        ("ja", "Japanese", "日本語", "🇯🇵"),
+        ("ru", "Russian", "Русский", "🇷🇺"),
     ];
 
     public const string DefaultCulture = "en";
@@ -57,7 +57,8 @@ public partial class Localization : ILocalization
         return map;
     }
 
-    public IReadOnlyList<(string Code, string DisplayName, string NativeName)> AvailableCultures => CultureList;
+    public IReadOnlyList<(string Code, string Ad, string Bayrak)> AvailableCultures { get; } =
+        CultureList.Select(c => (c.Code, c.NativeName, c.Flag)).ToList();
 
     public string CurrentCulture => _current;
 

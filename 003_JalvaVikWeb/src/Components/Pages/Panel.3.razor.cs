@@ -8,11 +8,9 @@ using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Components.Shared;
-using JalvaVik.Web.Models;
 using JalvaVik.Web.Hubs;
 using JalvaVik.Web.Components.Layout;
 using JalvaVik.Web.Services;
-using System.Text.RegularExpressions;
 
 namespace JalvaVik.Web.Components.Pages;
 

@@ -7,9 +7,6 @@ using JalvaVik.Infrastructure.Services;
 
 namespace JalvaVik.Web.Components.Pages;
 
-[Layout(typeof(JalvaVik.Web.Components.Layout.ConsoleLayout))]
-[Route("/yayin")]
-[Route("/panel")]
 public partial class Panel : ComponentBase, IAsyncDisposable
 {
     // --- OBS kurulum doğrulaması ---

@@ -49,7 +49,7 @@ public partial class Panel : IAsyncDisposable
     private bool QuickBosMu(int nesneKisayolSayisi) =>
         nesneKisayolSayisi == 0
         && !(QuickOn("Skor") && ShowMatchDesk)
-        && !(QuickOn("MacSaati") && ShowMatchDesk && sport != Sport.Askidaki)
+        && !(QuickOn("MacSaati") && ShowMatchDesk && sport != Sport.Voleybol)
         && !(QuickOn("Olay") && ShowMatchDesk)
         && !QuickOn("Bant")
         && !(QuickOn("Ticker") && tickerMessages.Any())
@@ -286,7 +286,7 @@ public partial class Panel : IAsyncDisposable
     /// <summary>Maç butonlarındaki tuş rozeti.</summary>
     private string KeyBadge(string k) => $"{k} · ";
     // 05: gol butonu spor terimi: Futbol GOL, diğerleri SAYI
-    private string GolLabel => sport != Sport.Football ? L.T("yayin.sayi_dugme") : L.T("yayin.gol_dugme");
+    private string GolLabel => sport != Sport.Futbol ? L.T("yayin.sayi_dugme") : L.T("yayin.gol_dugme");
     // kısa takım kodu (mockup TakimKodu)
     private string TeamCode(int teamId)
     {
@@ -324,7 +324,7 @@ public partial class Panel : IAsyncDisposable
         var (gtn, gtc) = EventTeam(side);
         await Broadcaster.TakeTransient(new GraphicCommand("event", "Gol", new
         {
-            game = sport == Sport.Football ? "GOL!" : "SAYI!",
+            game = sport == Sport.Futbol ? "GOL!" : "SAYI!",
             headline = "", player = "", teamName = gtn, teamColor = gtc,
             minute = EventMinute(), scoreText = $"{homeScore}–{awayScore}", durationMs = EventDurMs()
         }, true));
@@ -407,8 +407,8 @@ public partial class Panel : IAsyncDisposable
                     StateHasChanged();
                     return;
                 case "s": // saat duraklat/devam
-                    // The clock is never toggled for the Askidaki sport.
-                    if (sport != Sport.Askidaki) await ClockToggle();
+                    // The clock is never toggled for volleyball, which has no game clock.
+                    if (sport != Sport.Voleybol) await ClockToggle();
                     StateHasChanged();
                     return;
                 default:

@@ -187,7 +187,7 @@ public partial class Panel : IAsyncDisposable
             // value of 0 or less keeps the current setting.
             if (gr.rotateMs > 0) reklamDonguSn = gr.rotateMs / 1000;
             // Only sponsors whose logo file still exists are pre-selected for the ad rotation.
-            reklamSponsorIds = sponsors.Where(sp => sp.LogoFileName != null && Media.Exists(sp.LogoFileName)).Select(sp => sp.Id).ToHashSet();
+            reklamSponsorIds = sponsors.Where(sp => sp.LogoPath != null && Media.Exists(sp.LogoPath)).Select(sp => sp.Id).ToHashSet();
             reklamOnAir = true;
         }
         // The lineup team is restored only if it is still in the loaded team list; otherwise the

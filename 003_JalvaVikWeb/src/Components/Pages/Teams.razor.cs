@@ -22,7 +22,7 @@ public class Teams : ComponentBase, IDisposable
     /// sport buttons.
     /// </summary>
     private static readonly JalvaVik.Domain.Sport[] Branslar =
-        { JalvaVik.Domain.Sport.football, JalvaVik.Domain.Sport.basketball, JalvaVik.Domain.Sport.volleyball };
+        { JalvaVik.Domain.Sport.Futbol, JalvaVik.Domain.Sport.Basketbol, JalvaVik.Domain.Sport.Voleybol };
 
     private int selectedId;
     private JalvaVik.Domain.Team? secili;
@@ -33,9 +33,9 @@ public class Teams : ComponentBase, IDisposable
     /// </summary>
     private static readonly Dictionary<JalvaVik.Domain.Sport, string[]> Mevkiler = new()
     {
-        [JalvaVik.Domain.Sport.football]   = ["K", "D", "O", "F"],
-        [JalvaVik.Domain.Sport.basketball] = ["PG", "SG", "SF", "PF", "C"],
-        [JalvaVik.Domain.Sport.volleyball] = ["P", "SM", "OO", "PÇ", "L"],
+        [JalvaVik.Domain.Sport.Futbol]   = ["K", "D", "O", "F"],
+        [JalvaVik.Domain.Sport.Basketbol] = ["PG", "SG", "SF", "PF", "C"],
+        [JalvaVik.Domain.Sport.Voleybol] = ["P", "SM", "OO", "PÇ", "L"],
     };
 
     private bool modalAcik;
@@ -1218,8 +1218,8 @@ public class Teams : ComponentBase, IDisposable
     /// <summary>Branşa göre ilk kadrodaki oyuncu sayısı.</summary>
     private static int IlkKadroSiniri(JalvaVik.Domain.Sport s) => s switch
     {
-        JalvaVik.Domain.Sport.basketball => 5,
-        JalvaVik.Domain.Sport.volleyball => 6,
+        JalvaVik.Domain.Sport.Basketbol => 5,
+        JalvaVik.Domain.Sport.Voleybol => 6,
         _ => 11,
     };
 
@@ -1240,7 +1240,7 @@ public class Teams : ComponentBase, IDisposable
 
     private string? importInfo;
     private string importCountry = "Turkey";
-    private JalvaVik.Domain.Sport importSport = JalvaVik.Domain.Sport.football;
+    private JalvaVik.Domain.Sport importSport = JalvaVik.Domain.Sport.Futbol;
     private List<SportsDbLeague> leagues = [];
     private string selectedLeague = "";
     private List<ImportRow> foundTeams = [];
@@ -1252,11 +1252,11 @@ public class Teams : ComponentBase, IDisposable
 
     private static readonly Dictionary<JalvaVik.Domain.Sport, string[]> CuratedLeagues = new()
     {
-        [JalvaVik.Domain.Sport.football] = [
+        [JalvaVik.Domain.Sport.Futbol] = [
             "Turkish Super Lig", "English Premier League", "Spanish La Liga",
             "Italian Serie A", "German Bundesliga", "French Ligue 1"],
-        [JalvaVik.Domain.Sport.basketball] = ["NBA", "Turkish Basketbol Super Ligi", "Spanish Liga ACB"],
-        [JalvaVik.Domain.Sport.volleyball] = ["Turkish Volleyball League"],
+        [JalvaVik.Domain.Sport.Basketbol] = ["NBA", "Turkish Basketbol Super Ligi", "Spanish Liga ACB"],
+        [JalvaVik.Domain.Sport.Voleybol] = ["Turkish Volleyball League"],
     };
 
     private IEnumerable<string> LeagueSuggestions()
@@ -1295,7 +1295,7 @@ public class Teams : ComponentBase, IDisposable
     {
         // A new team starts in the sport currently filtered, or football when the filter shows
         // all. It begins with one empty row using that sport's first position.
-        var branşKod = Enum.TryParse<JalvaVik.Domain.Sport>(sportFilter, out var fs) ? fs : JalvaVik.Domain.Sport.football;
+        var branşKod = Enum.TryParse<JalvaVik.Domain.Sport>(sportFilter, out var fs) ? fs : JalvaVik.Domain.Sport.Futbol;
         taslak = new JalvaVik.Domain.Team { Sport = branşKod };
         taslakOyuncular =
         [

@@ -21,10 +21,10 @@ public class DilSecici : ComponentBase, IDisposable
     private string Kod => L.CurrentCulture.ToUpperInvariant();
     /// <summary>
     /// When the current culture is not listed, FirstOrDefault gives a default tuple with a null
-    /// Flag, so the globe shows.
+    /// Bayrak, so the globe shows.
     /// </summary>
     private string Bayrak =>
-        L.AvailableCultures.FirstOrDefault(c => c.Code == L.CurrentCulture).Flag ?? "🌐";
+        L.AvailableCultures.FirstOrDefault(c => c.Code == L.CurrentCulture).Bayrak ?? "🌐";
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

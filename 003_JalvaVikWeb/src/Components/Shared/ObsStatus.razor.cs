@@ -11,7 +11,7 @@ using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Services;
-using static JalvaVik.Web.Components.Shared.ConsoleChrome;
+using static JalvaVik.Web.ConsoleChrome;
 
 /// <summary>
 /// Status badge for the video mixer connection, plus a settings dialog opened by clicking it. Edits

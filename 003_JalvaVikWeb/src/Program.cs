@@ -1,0 +1,54 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using JalvaVik.Domain;
+using JalvaVik.Infrastructure.Data;
+using JalvaVik.Infrastructure.Services;
+using JalvaVik.Web.Components;
+using JalvaVik.Web.Hubs;
+using JalvaVik.Web.Services;
+
+var builder = WebApplication.CreateBuilder(args);
+// Plain http on every interface: OBS on another machine loads /output from this address.
+builder.WebHost.UseUrls(builder.Configuration["Urls"] ?? "http://0.0.0.0:5275");
+// Serves the framework's script (_framework/blazor.web.js) from the build in every environment, not only Development.
+builder.WebHost.UseStaticWebAssets();
+
+var paths = new PathResolver(builder.Environment);
+builder.Services.AddSingleton(paths);
+
+// The SQLite file comes from ConnectionStrings:Default; a relative path resolves at the repository root.
+var cs = new SqliteConnectionStringBuilder(builder.Configuration.GetConnectionString("Default") ?? "Data Source=jalvavik.db");
+if (cs.DataSource != ":memory:") cs.DataSource = paths.Resolve(cs.DataSource);
+builder.Services.AddDbContextFactory<JalvaVikDbContext>(o => o.UseSqlite(cs.ToString()));
+
+builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+builder.Services.AddScoped<ILocalization, Localization>();
+builder.Services.AddSingleton<SceneStateService>();
+builder.Services.AddSingleton<BroadcastProfileService>();
+
+var app = builder.Build();
+
+await using (var db = await app.Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>().CreateDbContextAsync())
+{
+    await db.Database.EnsureCreatedAsync();
+    // ThemeSetup and the mixer settings only update this row, so it must exist.
+    if (await db.SceneConfigs.FindAsync(1) is null)
+    {
+        db.SceneConfigs.Add(new SceneConfig { Id = 1 });
+        await db.SaveChangesAsync();
+    }
+}
+
+app.UseAntiforgery();
+app.MapStaticAssets();
+
+app.MapGet("/", async (IDbContextFactory<JalvaVikDbContext> factory) =>
+{
+    await using var db = await factory.CreateDbContextAsync();
+    var done = (await db.AppConfigs.FindAsync(1))?.SetupCompleted ?? false;
+    return Results.Redirect(done ? "/yayin" : "/baslangic");
+});
+
+app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+
+app.Run();

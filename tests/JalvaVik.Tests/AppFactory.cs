@@ -1,0 +1,26 @@
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using JalvaVik.Infrastructure.Data;
+
+namespace JalvaVik.Tests;
+
+/// <summary>The program as it starts, on a SQLite file of its own.</summary>
+public sealed class AppFactory : WebApplicationFactory<Program>
+{
+    public string DbFile { get; } = Path.Combine(Path.GetTempPath(), $"jv-test-{Guid.NewGuid():N}.db");
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder) =>
+        builder.UseSetting("ConnectionStrings:Default", $"Data Source={DbFile}");
+
+    public JalvaVikDbContext Db() =>
+        Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>().CreateDbContext();
+
+    public override async ValueTask DisposeAsync()
+    {
+        await base.DisposeAsync();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.Delete(DbFile);
+    }
+}

@@ -24,6 +24,12 @@ builder.Services.AddDbContextFactory<JalvaVikDbContext>(o => o.UseSqlite(cs.ToSt
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddScoped<ILocalization, Localization>();
 builder.Services.AddSingleton<SceneStateService>();
+builder.Services.AddSingleton<OutputStateService>();
+builder.Services.AddSingleton<GraphicsBroadcaster>();
+builder.Services.AddSingleton(new LicenseKeyRing());
+builder.Services.AddSingleton<ILicenseVault, LicenseVault>();
+builder.Services.AddSingleton<IMachineFingerprintService, MachineFingerprintService>();
+builder.Services.AddSingleton<LicenseService>();
 builder.Services.AddSingleton<BroadcastProfileService>();
 
 var app = builder.Build();
@@ -39,6 +45,12 @@ await using (var db = await app.Services.GetRequiredService<IDbContextFactory<Ja
     }
 }
 
+var license = app.Services.GetRequiredService<LicenseService>();
+await license.InitializeAsync();
+// Outputs already connected learn of a licence or trial change at once.
+var broadcaster = app.Services.GetRequiredService<GraphicsBroadcaster>();
+license.Changed += s => _ = broadcaster.SetDemo(s.Demo);
+
 app.UseAntiforgery();
 app.MapStaticAssets();
 
@@ -49,6 +61,7 @@ app.MapGet("/", async (IDbContextFactory<JalvaVikDbContext> factory) =>
     return Results.Redirect(done ? "/yayin" : "/baslangic");
 });
 
+app.MapHub<GraphicsHub>("/hubs/graphics");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
 app.Run();

@@ -1,8 +1,10 @@
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using JalvaVik.Infrastructure.Data;
+using JalvaVik.Infrastructure.Services;
 
 namespace JalvaVik.Tests;
 
@@ -11,8 +13,11 @@ public sealed class AppFactory : WebApplicationFactory<Program>
 {
     public string DbFile { get; } = Path.Combine(Path.GetTempPath(), $"jv-test-{Guid.NewGuid():N}.db");
 
-    protected override void ConfigureWebHost(IWebHostBuilder builder) =>
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
         builder.UseSetting("ConnectionStrings:Default", $"Data Source={DbFile}");
+        builder.ConfigureTestServices(s => s.AddSingleton<ILicenseVault, MemoryVault>());
+    }
 
     public JalvaVikDbContext Db() =>
         Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>().CreateDbContext();

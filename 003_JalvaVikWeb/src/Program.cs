@@ -1,5 +1,8 @@
+using System.Text;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.Extensions.Options;
 using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
@@ -20,6 +23,13 @@ builder.Services.AddSingleton(paths);
 var cs = new SqliteConnectionStringBuilder(builder.Configuration.GetConnectionString("Default") ?? "Data Source=jalvavik.db");
 if (cs.DataSource != ":memory:") cs.DataSource = paths.Resolve(cs.DataSource);
 builder.Services.AddDbContextFactory<JalvaVikDbContext>(o => o.UseSqlite(cs.ToString()));
+
+builder.Services.Configure<StorageOptions>(builder.Configuration.GetSection("Storage"));
+builder.Services.Configure<TheSportsDbOptions>(builder.Configuration.GetSection("TheSportsDb"));
+builder.Services.AddSingleton<MediaStorageService>();
+// The client never reads TimeoutSeconds itself, so the timeout is set here.
+builder.Services.AddHttpClient<TheSportsDbClient>((sp, http) =>
+    http.Timeout = TimeSpan.FromSeconds(sp.GetRequiredService<IOptions<TheSportsDbOptions>>().Value.TimeoutSeconds));
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddScoped<ILocalization, Localization>();
@@ -51,6 +61,11 @@ await license.InitializeAsync();
 var broadcaster = app.Services.GetRequiredService<GraphicsBroadcaster>();
 license.Changed += s => _ = broadcaster.SetDemo(s.Demo);
 
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(app.Services.GetRequiredService<MediaStorageService>().MediaDir),
+    RequestPath = "/media",
+});
 app.UseAntiforgery();
 app.MapStaticAssets();
 
@@ -60,6 +75,12 @@ app.MapGet("/", async (IDbContextFactory<JalvaVikDbContext> factory) =>
     var done = (await db.AppConfigs.FindAsync(1))?.SetupCompleted ?? false;
     return Results.Redirect(done ? "/yayin" : "/baslangic");
 });
+
+// Sample files for the team and squad import; the BOM lets spreadsheet programs see UTF-8.
+static IResult Csv(string body, string name) =>
+    Results.File([.. Encoding.UTF8.GetPreamble(), .. Encoding.UTF8.GetBytes(body)], "text/csv; charset=utf-8", name);
+app.MapGet("/api/ornek/takimlar.csv", () => Csv(TabularImportService.OrnekTakimCsv, "takimlar.csv"));
+app.MapGet("/api/ornek/kadro.csv", () => Csv(TabularImportService.OrnekKadroCsv, "kadro.csv"));
 
 app.MapHub<GraphicsHub>("/hubs/graphics");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();

@@ -12,10 +12,12 @@ namespace JalvaVik.Tests;
 public sealed class AppFactory : WebApplicationFactory<Program>
 {
     public string DbFile { get; } = Path.Combine(Path.GetTempPath(), $"jv-test-{Guid.NewGuid():N}.db");
+    public string MediaDir { get; } = Path.Combine(Path.GetTempPath(), $"jv-media-{Guid.NewGuid():N}", "media");
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("ConnectionStrings:Default", $"Data Source={DbFile}");
+        builder.UseSetting("Storage:MediaDir", MediaDir);
         builder.ConfigureTestServices(s => s.AddSingleton<ILicenseVault, MemoryVault>());
     }
 
@@ -27,5 +29,6 @@ public sealed class AppFactory : WebApplicationFactory<Program>
         await base.DisposeAsync();
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         File.Delete(DbFile);
+        Directory.Delete(Path.GetDirectoryName(MediaDir)!, true);
     }
 }

@@ -48,10 +48,28 @@ await using (var db = await app.Services.GetRequiredService<IDbContextFactory<Ja
 {
     await db.Database.EnsureCreatedAsync();
     // ThemeSetup and the mixer settings only update this row, so it must exist.
-    if (await db.SceneConfigs.FindAsync(1) is null)
+    var cfg = await db.SceneConfigs.FindAsync(1);
+    if (cfg is null)
     {
-        db.SceneConfigs.Add(new SceneConfig { Id = 1 });
+        db.SceneConfigs.Add(cfg = new SceneConfig { Id = 1 });
         await db.SaveChangesAsync();
+    }
+
+    // The live state is filled from the stored settings, so an output that connects after a
+    // restart gets the same look.
+    var live = app.Services.GetRequiredService<SceneStateService>();
+    live.SetTheme(SceneMapper.Theme(cfg));
+    live.SetLayers(SceneMapper.Layers(cfg));
+    live.SetContentRegion(SceneMapper.ContentRegion(cfg));
+    live.SetLogo(cfg.LogoActive ? cfg.LogoPath : null);
+    if (cfg.TickerActive) live.SetTicker(SceneMapper.Ticker(cfg));
+    if (cfg.KulakActive) live.SetKulak(SceneMapper.Kulak(cfg));
+    if (cfg.ClockActive) live.SetClock(SceneMapper.Clock(cfg));
+    if (cfg.ActiveSceneId is int sceneId && await db.Scenes.FindAsync(sceneId) is { } scene)
+    {
+        live.SetActiveSceneId(sceneId);
+        live.SetWindows(SceneMapper.Windows(await db.LayoutWindows.Where(w => w.SceneId == sceneId).ToListAsync()));
+        live.SetBackground(SceneMapper.Background(scene));
     }
 }
 
@@ -68,6 +86,10 @@ app.UseStaticFiles(new StaticFileOptions
 });
 app.UseAntiforgery();
 app.MapStaticAssets();
+
+// The page OBS loads as a browser source; /output.html is the same file.
+app.MapGet("/output", (IWebHostEnvironment env) =>
+    Results.File(Path.Combine(env.WebRootPath, "output.html"), "text/html; charset=utf-8"));
 
 app.MapGet("/", async (IDbContextFactory<JalvaVikDbContext> factory) =>
 {

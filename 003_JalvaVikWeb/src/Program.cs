@@ -27,6 +27,7 @@ builder.Services.AddDbContextFactory<JalvaVikDbContext>(o => o.UseSqlite(cs.ToSt
 builder.Services.Configure<StorageOptions>(builder.Configuration.GetSection("Storage"));
 builder.Services.Configure<TheSportsDbOptions>(builder.Configuration.GetSection("TheSportsDb"));
 builder.Services.AddSingleton<MediaStorageService>();
+builder.Services.AddSingleton<TemplateService>();
 // The client never reads TimeoutSeconds itself, so the timeout is set here.
 builder.Services.AddHttpClient<TheSportsDbClient>((sp, http) =>
     http.Timeout = TimeSpan.FromSeconds(sp.GetRequiredService<IOptions<TheSportsDbOptions>>().Value.TimeoutSeconds));
@@ -58,6 +59,9 @@ await using (var db = await app.Services.GetRequiredService<IDbContextFactory<Ja
     // The live state is filled from the stored settings, so an output that connects after a
     // restart gets the same look.
     var live = app.Services.GetRequiredService<SceneStateService>();
+    var templates = app.Services.GetRequiredService<TemplateService>();
+    templates.RefreshInstalledPresets();
+    live.SetTemplates(SceneMapper.Templates(templates));
     live.SetTheme(SceneMapper.Theme(cfg));
     live.SetLayers(SceneMapper.Layers(cfg));
     live.SetContentRegion(SceneMapper.ContentRegion(cfg));
@@ -84,6 +88,11 @@ app.UseStaticFiles(new StaticFileOptions
     FileProvider = new PhysicalFileProvider(app.Services.GetRequiredService<MediaStorageService>().MediaDir),
     RequestPath = "/media",
 });
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(app.Services.GetRequiredService<TemplateService>().TemplatesDir),
+    RequestPath = "/templates",
+});
 app.UseAntiforgery();
 app.MapStaticAssets();
 
@@ -103,6 +112,11 @@ static IResult Csv(string body, string name) =>
     Results.File([.. Encoding.UTF8.GetPreamble(), .. Encoding.UTF8.GetBytes(body)], "text/csv; charset=utf-8", name);
 app.MapGet("/api/ornek/takimlar.csv", () => Csv(TabularImportService.OrnekTakimCsv, "takimlar.csv"));
 app.MapGet("/api/ornek/kadro.csv", () => Csv(TabularImportService.OrnekKadroCsv, "kadro.csv"));
+
+app.MapGet("/api/template/{kind}/example", (string kind, TemplateService tpl) =>
+    tpl.BuildExampleZip(kind) is { } zip ? Results.File(zip.Bytes, "application/zip", zip.FileName) : Results.NotFound());
+app.MapGet("/api/template/preset/{id}/preview", (string id) =>
+    TemplatePreview.Page(id) is { } html ? Results.Content(html, "text/html; charset=utf-8") : Results.NotFound());
 
 app.MapHub<GraphicsHub>("/hubs/graphics");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();

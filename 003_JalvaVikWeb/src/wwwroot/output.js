@@ -298,6 +298,14 @@
     }
     setInterval(tick, 1000);
 
+    // A preset preview page hands in its templates and sample graphics instead of a hub.
+    if (window.PG_PREVIEW) {
+        templates = window.PG_PREVIEW.templates || {};
+        for (const cmd of window.PG_PREVIEW.takes || []) mount(cmd);
+        for (const item of items.values()) clearTimeout(item.timer);
+        return;
+    }
+
     // ---- hub ----------------------------------------------------------------
     const hub = new signalR.HubConnectionBuilder().withUrl('/hubs/graphics').withAutomaticReconnect([0, 1000, 2000, 5000, 10000]).build();
     hub.on('SetDemo', d => { demo.hidden = !d; });

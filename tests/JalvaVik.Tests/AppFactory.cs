@@ -21,6 +21,17 @@ public sealed class AppFactory : WebApplicationFactory<Program>
         builder.ConfigureTestServices(s => s.AddSingleton<ILicenseVault, MemoryVault>());
     }
 
+    /// <summary>A bUnit context whose pages get this program's services, loose JS and a scoped Localization.</summary>
+    public Bunit.BunitContext Components(params Type[] services)
+    {
+        var ctx = new Bunit.BunitContext();
+        ctx.JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
+        ctx.Services.AddSingleton(Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>());
+        foreach (var t in services) ctx.Services.AddSingleton(t, Services.GetRequiredService(t));
+        ctx.Services.AddScoped<JalvaVik.Web.Services.ILocalization, JalvaVik.Web.Services.Localization>();
+        return ctx;
+    }
+
     public JalvaVikDbContext Db() =>
         Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>().CreateDbContext();
 

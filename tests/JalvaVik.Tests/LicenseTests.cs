@@ -149,10 +149,7 @@ public class LicenseTests
     public async Task Licence_page_shows_demo_machine_id_and_weak_components()
     {
         await using var app = new AppFactory();
-        await using var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<LicenseService>());
-        ctx.Services.AddScoped<ILocalization, Localization>();
+        await using var ctx = app.Components(typeof(LicenseService));
         var page = ctx.Render<JalvaVik.Web.Components.Pages.License>();
         Assert.Contains(">DEMO<", page.Markup);
         Assert.Contains(Machine.FingerprintDisplay(), page.Markup);

@@ -11,16 +11,6 @@ namespace JalvaVik.Tests;
 
 public class SetupScreenTests
 {
-    private static BunitContext Context(AppFactory app)
-    {
-        var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>());
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<BroadcastProfileService>());
-        ctx.Services.AddScoped<ILocalization, Localization>();
-        return ctx;
-    }
-
     [Fact]
     public async Task Choosing_a_profile_saves_it_and_finishing_marks_setup_done()
     {
@@ -30,7 +20,7 @@ public class SetupScreenTests
             db.Teams.Add(new Team { Name = "Ev", ShortName = "EV" });
             await db.SaveChangesAsync();
         }
-        await using var ctx = Context(app);
+        await using var ctx = app.Components(typeof(BroadcastProfileService));
         var page = ctx.Render<Welcome>();
         Assert.Contains("1 teams", page.Markup);
 

@@ -20,12 +20,8 @@ public class TeamsTests
 
     private static BunitContext Context(AppFactory app, TheSportsDbClient? sports = null)
     {
-        var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>());
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<MediaStorageService>());
+        var ctx = app.Components(typeof(MediaStorageService));
         ctx.Services.AddSingleton(sports ?? app.Services.GetRequiredService<TheSportsDbClient>());
-        ctx.Services.AddScoped<ILocalization, Localization>();
         return ctx;
     }
 

@@ -15,16 +15,6 @@ namespace JalvaVik.Tests;
 
 public class ThemeTemplateTests
 {
-    private static BunitContext Context(AppFactory app)
-    {
-        var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>());
-        ctx.Services.AddSingleton(app.Services.GetRequiredService<GraphicsBroadcaster>());
-        ctx.Services.AddScoped<ILocalization, Localization>();
-        return ctx;
-    }
-
     private static string? LiveAccent(AppFactory app) =>
         System.Text.Json.JsonSerializer.SerializeToElement(app.Services.GetRequiredService<SceneStateService>().Capture().Theme)
             .GetProperty("accent").GetString();
@@ -33,7 +23,7 @@ public class ThemeTemplateTests
     public async Task Theme_colour_is_saved_and_sent_to_outputs_and_an_invalid_one_is_not_taken()
     {
         await using var app = new AppFactory();
-        await using var ctx = Context(app);
+        await using var ctx = app.Components(typeof(GraphicsBroadcaster));
         var page = ctx.Render<ThemeSetup>();
         page.FindAll("input[type=color]")[0].Change("#123456");
         page.WaitForState(() => page.Markup.Contains("Theme saved"), TimeSpan.FromSeconds(3));
@@ -57,7 +47,7 @@ public class ThemeTemplateTests
             await db.SaveChangesAsync();
             id = t.Id;
         }
-        await using var ctx = Context(app);
+        await using var ctx = app.Components(typeof(GraphicsBroadcaster));
         var page = ctx.Render<ThemeSetup>();
         page.Find("select").Change(id.ToString());
         page.WaitForState(() => page.Markup.Contains("Colours taken from Ev"), TimeSpan.FromSeconds(3));

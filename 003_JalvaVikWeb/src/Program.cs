@@ -41,6 +41,7 @@ builder.Services.AddSingleton(new LicenseKeyRing());
 builder.Services.AddSingleton<ILicenseVault, LicenseVault>();
 builder.Services.AddSingleton<IMachineFingerprintService, MachineFingerprintService>();
 builder.Services.AddSingleton<LicenseService>();
+builder.Services.AddSingleton<BackupService>();
 builder.Services.AddSingleton<BroadcastProfileService>();
 
 var app = builder.Build();
@@ -117,6 +118,16 @@ app.MapGet("/api/template/{kind}/example", (string kind, TemplateService tpl) =>
     tpl.BuildExampleZip(kind) is { } zip ? Results.File(zip.Bytes, "application/zip", zip.FileName) : Results.NotFound());
 app.MapGet("/api/template/preset/{id}/preview", (string id) =>
     TemplatePreview.Page(id) is { } html ? Results.Content(html, "text/html; charset=utf-8") : Results.NotFound());
+
+app.MapGet("/api/yedek/indir", async (BackupService backup) =>
+{
+    try
+    {
+        var (bytes, name) = await backup.CreateAsync();
+        return Results.File(bytes, "application/zip", name);
+    }
+    catch (Exception ex) { return Results.Text(ex.Message, statusCode: 500); }
+});
 
 app.MapHub<GraphicsHub>("/hubs/graphics");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();

@@ -35,14 +35,14 @@ public sealed class MixerControlService
     public string LastError(MixerSettings s) => s.IsVmix ? _vmix.LastError : _obs.LastError;
 
     /// <summary>
-    /// sceneName and goLive reach only OBS; the vMix path ignores them and works from the windows
+    /// sceneName and live reach only OBS; the vMix path ignores them and works from the windows
     /// alone.
     /// </summary>
     public Task<ObsApplyResult> ApplyWindowsAsync(MixerSettings s, IReadOnlyList<LayoutWindow> windows,
-        string? sceneName = null, bool goLive = false, CancellationToken ct = default) =>
+        string? sceneName = null, bool live = false, CancellationToken ct = default) =>
         s.IsVmix
             ? _vmix.ApplyWindowsAsync(s.Vmix, windows, ct)
-            : _obs.ApplyWindowsAsync(s.Obs, windows, sceneName, goLive, ct);
+            : _obs.ApplyWindowsAsync(s.Obs, windows, sceneName, live, ct);
 
     /// <summary>Pencere girdilerini mikserden gizler.</summary>
     public Task<ObsApplyResult> HideWindowsAsync(MixerSettings s, IReadOnlyList<LayoutWindow> windows,

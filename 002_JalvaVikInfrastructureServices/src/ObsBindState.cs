@@ -6,11 +6,14 @@ using JalvaVik.Infrastructure.Data;
 namespace JalvaVik.Infrastructure.Services;
 
 /// <summary>
-/// Three states; the members are listed without values, so their numbers follow declaration order.
+/// Three states numbered in declaration order; Exists and Adopted are the bind prompt's names for
+/// Bound and Match.
 /// </summary>
 public enum ObsBindState
 {
     Bound,
     Match,
     Missing,
+    Exists = Bound,
+    Adopted = Match,
 }

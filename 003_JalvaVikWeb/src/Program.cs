@@ -42,10 +42,15 @@ builder.Services.AddSingleton<ILicenseVault, LicenseVault>();
 builder.Services.AddSingleton<IMachineFingerprintService, MachineFingerprintService>();
 builder.Services.AddSingleton<LicenseService>();
 builder.Services.AddSingleton<BackupService>();
+// One mixer connection is shared by every page.
+builder.Services.AddSingleton<ObsControlService>();
+builder.Services.AddSingleton<VmixControlService>();
+builder.Services.AddSingleton<MixerControlService>();
 builder.Services.AddSingleton<BroadcastProfileService>();
 
 var app = builder.Build();
 
+SceneConfig cfgAtStart;
 await using (var db = await app.Services.GetRequiredService<IDbContextFactory<JalvaVikDbContext>>().CreateDbContextAsync())
 {
     await db.Database.EnsureCreatedAsync();
@@ -56,6 +61,7 @@ await using (var db = await app.Services.GetRequiredService<IDbContextFactory<Ja
         db.SceneConfigs.Add(cfg = new SceneConfig { Id = 1 });
         await db.SaveChangesAsync();
     }
+    cfgAtStart = cfg;
 
     // The live state is filled from the stored settings, so an output that connects after a
     // restart gets the same look.
@@ -77,6 +83,12 @@ await using (var db = await app.Services.GetRequiredService<IDbContextFactory<Ja
         live.SetBackground(SceneMapper.Background(scene));
     }
 }
+
+// After a restart (or a change of this machine's address) OBS reloads its /output browser sources.
+var mixerAtStart = MixerSettings.From(cfgAtStart);
+if (!mixerAtStart.IsVmix && mixerAtStart.AutoConnect)
+    app.Lifetime.ApplicationStarted.Register(() =>
+        _ = app.Services.GetRequiredService<MixerControlService>().RefreshOutputBrowsersAsync(mixerAtStart));
 
 var license = app.Services.GetRequiredService<LicenseService>();
 await license.InitializeAsync();

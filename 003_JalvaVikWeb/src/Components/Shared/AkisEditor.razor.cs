@@ -63,13 +63,11 @@ public partial class AkisEditor : ComponentBase
         // The settings row is always id 1. If it is missing, an unsaved default is used so the
         // page still renders.
         cfg = await db.SceneConfigs.FindAsync(1) ?? new SceneConfig();
-        akislar = await db.Rundowns.OrderBy(r => r.Order).AsNoTracking().ToListAsync();
-        if (akisId != 0)
-        {
-            akis = await db.Rundowns.AsNoTracking().FirstOrDefaultAsync(r => r.Id == akisId);
-            if (akis is not null) await LoadIcerik(db);
-        }
-        scenes = await db.Scenes.OrderBy(s => s.Name).AsNoTracking().ToListAsync();
+        scenes = await db.Scenes.OrderBy(s => s.Order).ThenBy(s => s.Id).AsNoTracking().ToListAsync();
+        var tum = await db.LayoutWindows.OrderBy(w => w.Order).ThenBy(w => w.Id).AsNoTracking().ToListAsync();
+        sahnePencereleri = tum.GroupBy(w => w.SceneId).ToDictionary(g => g.Key, g => g.ToList());
+        takimlar = await db.Teams.OrderBy(t => t.Name).AsNoTracking().ToListAsync();
+        await LoadIcerik(db);
     }
 
     private async Task AkisSecildi()
@@ -81,7 +79,8 @@ public partial class AkisEditor : ComponentBase
 
     /// <summary>
     /// Without a caller's context, a short-lived one is opened and the method re-enters with it.
-    /// The rundown list is reloaded too, so names and order stay current.
+    /// The rundown list is reloaded too, so names and order stay current; the open element form
+    /// stays open.
     /// </summary>
     private async Task LoadIcerik(JalvaVikDbContext? db = null)
     {
@@ -92,22 +91,23 @@ public partial class AkisEditor : ComponentBase
             return;
         }
 
-        akislar = await db.Rundowns.OrderBy(r => r.Order).AsNoTracking().ToListAsync();
-        if (akis is null)
-        {
-            satirlar = new();
-            elemanlar = new();
-            return;
-        }
-
-        satirlar = await db.RundownItems.Where(i => i.RundownId == akis.Id)
-            .OrderBy(i => i.Order).AsNoTracking().ToListAsync();
-        // This depends on satirlar being loaded first. With no rows it matches nothing and
-        // elemanlar ends up empty.
-        var elList = await db.RundownElements
-            .Where(e => satirlar.Select(i => i.Id).Contains(e.ItemId))
-            .OrderBy(e => e.Order).AsNoTracking().ToListAsync();
-        elemanlar = elList.GroupBy(e => e.ItemId).ToDictionary(g => g.Key, g => g.ToList());
+        akislar = await db.Rundowns.OrderBy(r => r.Order).ThenBy(r => r.Id).AsNoTracking().ToListAsync();
+        // The rundown is found again by akisId, so a pick from the list, a new rundown or a
+        // delete (akisId 0, the wizard) shows at once.
+        akis = akislar.FirstOrDefault(r => r.Id == akisId);
+        satirlar = akis is null ? new() : await db.RundownItems.Where(i => i.RundownId == akis.Id)
+            .OrderBy(i => i.Order).ThenBy(i => i.Id).AsNoTracking().ToListAsync();
+        List<int> ids = satirlar.Select(s => s.Id).ToList();
+        // Skips the query when there are no rows.
+        List<RundownElement> elemListesi = ids.Count == 0
+            ? new()
+            : await db.RundownElements.Where(e => ids.Contains(e.ItemId))
+                .OrderBy(e => e.Order).ThenBy(e => e.Id).AsNoTracking().ToListAsync();
+        // Rows with no elements get no dictionary key.
+        elemanlar = elemListesi.GroupBy(e => e.ItemId).ToDictionary(g => g.Key, g => g.ToList());
+        // Seçili satır geçerli değilse ilk satıra düş.
+        if (selSatirId is null || satirlar.All(s => s.Id != selSatirId))
+            selSatirId = satirlar.FirstOrDefault()?.Id;
     }
 
     private async Task AkisEkle()
@@ -295,7 +295,7 @@ public partial class AkisEditor : ComponentBase
     /// <summary>Her sahne için, o sahneye bağlı bir satır ekler.</summary>
     private async Task SahnelerdenSatirUret()
     {
-        // Rows are added in scene name order, starting at the current row count.
+        // Rows are added in scene order, starting at the current row count.
         if (akis is null || scenes.Count == 0) return;
         await using var db = await DbFactory.CreateDbContextAsync();
         var order = satirlar.Count;

@@ -12,14 +12,14 @@ public class MixerTests : IAsyncLifetime
     private WebApplication obs = null!, obsLocked = null!, vmix = null!;
     private readonly MixerControlService mixer = new(new ObsControlService(), new VmixControlService());
 
-    private static async Task<WebApplication> Start(Func<string[], WebApplication> build, params string[] args)
+    internal static async Task<WebApplication> Start(Func<string[], WebApplication> build, params string[] args)
     {
         var app = build(["--Urls", "http://127.0.0.1:0", .. args]);
         await app.StartAsync();
         return app;
     }
 
-    private static int Port(WebApplication app) => new Uri(app.Urls.First()).Port;
+    internal static int Port(WebApplication app) => new Uri(app.Urls.First()).Port;
 
     public async Task InitializeAsync()
     {

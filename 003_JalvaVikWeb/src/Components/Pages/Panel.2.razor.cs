@@ -204,10 +204,10 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         var pl = o.OyuncuIle ? selPlayer : null;
         // The side comes from the selected player, or 0 with no selection. Team colours are sent
         // only when the template carries a player; otherwise a fixed away colour is used.
-        var (homeC, awayC) = EventTeam(pl != null ? selPlayerSide : (selPlayer != null ? selPlayerSide : 0));
+        var (_, teamC) = EventTeam(pl != null ? selPlayerSide : (selPlayer != null ? selPlayerSide : 0));
         await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "SporOlay",
             new { icon = o.Ikon, label = OlayEtiket(o), player = pl?.Name ?? "", number = pl is { Number: > 0 } ? pl.Number.ToString() : "",
-                  colorHome = pl != null ? homeC : "", colorAway = pl != null ? awayC : "#2563eb", minute = EventMinute(), dur = EventDurMs() }));
+                  colorHome = pl != null ? teamC : "", colorAway = pl != null ? teamC : "#2563eb", minute = EventMinute(), dur = EventDurMs() }));
         // ScoreDelta 0 means undoing this only clears the graphic and leaves the score unchanged.
         lastEvent = new LastEvent($"{OlayEtiket(o)}{(pl != null ? " · " + pl.Name : "")}", selPlayerSide == 0, 0);
     }
@@ -228,10 +228,10 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         if (side == 0) homeScore++; else awayScore++;
         await Persist();
         await PushIfOnAir();
-        var (hc, ac) = EventTeam(side);
+        var (tn, tc) = EventTeam(side);
         await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "Gol",
             new { glabel = "GOL!", player = p.Name, number = p.Number is > 0 ? p.Number.ToString() : "",
-                  colorHome = hc, colorAway = ac, minute = EventMinute(), score = $"{homeScore}–{awayScore}", dur = EventDurMs() }));
+                  colorHome = tc, teamName = tn, minute = EventMinute(), score = $"{homeScore}–{awayScore}", dur = EventDurMs() }));
         // ScoreDelta 1 lets UndoLastEvent take the point back off the same side.
         lastEvent = new LastEvent("gol · " + p.Name, side == 0, 1);
     }

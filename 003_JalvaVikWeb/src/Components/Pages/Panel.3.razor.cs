@@ -165,11 +165,17 @@ public partial class Panel
         SceneState.SetActiveSceneId(null);
         await SaveActiveScene(null);
 
+        await Broadcaster.SetLogo(null);
+        await HideTicker();
+        await HideKulak();
+        await HideClock();
+
         onAir = false;
         contentOnAir = false;
         lineupOnAir = false;
         bantOnAir = false;
         lineup2OnAir = false;
+        isimlikOnAir = cdOnAir = pollOnAir = alintiOnAir = reklamOnAir = siradakiOnAir = false;
         liveSceneId = null;
         liveWindows = new();
 

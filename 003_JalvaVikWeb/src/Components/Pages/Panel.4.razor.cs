@@ -116,7 +116,8 @@ public partial class Panel : ComponentBase, IAsyncDisposable
 
         if (Mix.AutoConnect && liveSceneId == w.SceneId)
         {
-            var r = await Mixer.ApplyWindowsAsync(Mix, new[] { w }, SceneNameOf(w.SceneId));
+            // The whole live scene is sent: with "hide unassigned" on, a single window would hide the others.
+            var r = await Mixer.ApplyWindowsAsync(Mix, liveWindows, SceneNameOf(w.SceneId));
             mixerBindMsg = r.Ok ? L.T("yayin.pencere_baglandi", w.Name) : L.T("mikser.hata", Mix.Label, r.Error);
         }
     }

@@ -119,7 +119,7 @@ public partial class Panel : IAsyncDisposable
     }
     private async Task ClearReklamGfx()
     {
-        await Broadcaster.ClearPersistent("reklam-1", duvarda: true);
+        await Broadcaster.ClearPersistent("reklam-1", animateOut: true);
         reklamOnAir = false;
     }
     private object SiradakiData() => JalvaVik.Web.Hubs.SceneMapper.Siradaki(siradakiText);
@@ -136,7 +136,7 @@ public partial class Panel : IAsyncDisposable
     }
     private async Task ClearSiradakiGfx()
     {
-        await Broadcaster.ClearPersistent("siradaki-1", duvarda: true);
+        await Broadcaster.ClearPersistent("siradaki-1", animateOut: true);
         siradakiOnAir = false;
     }
     // 12 Kulak: kalıcı çerçevenin Panel tarafı. Aç/kapat SceneConfig'te yaşar (cfg.KulakActive)

@@ -7,14 +7,14 @@ namespace JalvaVik.Tests;
 
 public class OutputTests
 {
-    private static async Task<(HubConnection Hub, List<string> Log)> Connect(AppFactory app)
+    internal static async Task<(HubConnection Hub, List<string> Log)> Connect(AppFactory app)
     {
         var log = new List<string>();
         var hub = new HubConnectionBuilder()
             .WithUrl(new Uri(app.Server.BaseAddress, "hubs/graphics"), o => o.HttpMessageHandlerFactory = _ => app.Server.CreateHandler())
             .Build();
         void On(string name) => hub.On(name, new[] { typeof(JsonElement) }, a => { lock (log) log.Add(name + " " + a[0]); return Task.CompletedTask; });
-        foreach (var m in new[] { "SetDemo", "SetTheme", "SetLayers", "SetContentRegion", "Take" }) On(m);
+        foreach (var m in new[] { "SetDemo", "SetTheme", "SetLayers", "SetContentRegion", "Take", "SetWindows" }) On(m);
         hub.On("Registered", () => { lock (log) log.Add("Registered"); });
         await hub.StartAsync();
         return (hub, log);

@@ -295,9 +295,9 @@ public class Help : ComponentBase, IDisposable
 
             case "tema":
                 b.AddContent(31, Shot("tema"));
-                Oge(b, "p", H(""));
-                Liste(b, "ul", "yd-list", ("", "1"), ("", "2"), ("", "3"));
-                Oge(b, "p", H(""), "hint", "4");
+                Oge(b, "p", H("yardim.k.tema.p1"));
+                Liste(b, "ul", "yd-list", ("yardim.k.tema.l1", "1"), ("yardim.k.tema.l2", "2"), ("yardim.k.tema.l3", "3"));
+                Oge(b, "p", H("yardim.k.tema.p2"), "hint", "4");
                 break;
 
             case "katman":
@@ -402,8 +402,8 @@ public class Help : ComponentBase, IDisposable
                 break;
 
             case "dil":
-                Oge(b, "p", H(""));
-                Oge(b, "p", H(""), "hint");
+                Oge(b, "p", H("yardim.k.dil.p1"));
+                Oge(b, "p", H("yardim.k.dil.p2"), "hint");
                 break;
 
             case "sorun":

@@ -40,14 +40,7 @@ public class BackupService
         var snapshot = Path.GetTempFileName();
         try
         {
-            // The online backup API copies a consistent state even while the program writes.
-            using (var source = new SqliteConnection($"Data Source={DbPath()}"))
-            using (var target = new SqliteConnection($"Data Source={snapshot};Pooling=False"))
-            {
-                source.Open();
-                target.Open();
-                source.BackupDatabase(target);
-            }
+            CopyDatabase($"Data Source={DbPath()}", $"Data Source={snapshot};Pooling=False");
             using var ms = new MemoryStream();
             using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, leaveOpen: true))
             {
@@ -60,6 +53,16 @@ public class BackupService
             return (ms.ToArray(), $"jalvavik-yedek-{DateTime.Now:yyyyMMdd-HHmm}.zip");
         }
         finally { File.Delete(snapshot); }
+    }
+
+    /// <summary>SQLite's online backup API copies a consistent state even while the program writes.</summary>
+    private static void CopyDatabase(string from, string to)
+    {
+        using var source = new SqliteConnection(from);
+        using var target = new SqliteConnection(to);
+        source.Open();
+        target.Open();
+        source.BackupDatabase(target);
     }
 
     private static void AddFolder(ZipArchive zip, string dir, string prefix)
@@ -78,12 +81,14 @@ public class BackupService
         // Every check runs before anything is replaced.
         var dbEntry = zip.GetEntry(DbEntry);
         if (dbEntry is null) return (false, "Zip'te veritabanı (jalvavik.db) yok — bu bir yedek değil.");
+        var files = new List<(ZipArchiveEntry Entry, string Dest)>();
         foreach (var e in zip.Entries)
         {
             if (e.FullName == DbEntry || e.FullName.EndsWith('/')) continue;
             var (root, rel) = Split(e.FullName);
             if (root is null || !Inside(root, rel))
                 return (false, $"Yedekte izin verilmeyen yol: {e.FullName}");
+            files.Add((e, Path.Combine(root, rel)));
         }
 
         var restored = Path.GetTempFileName();
@@ -99,13 +104,7 @@ public class BackupService
             await using (var db = await _dbf.CreateDbContextAsync(ct))
                 lisans = await db.LicenseStates.AsNoTracking().FirstOrDefaultAsync(ct);
 
-            using (var source = new SqliteConnection($"Data Source={restored};Pooling=False"))
-            using (var target = new SqliteConnection($"Data Source={DbPath()}"))
-            {
-                source.Open();
-                target.Open();
-                source.BackupDatabase(target);
-            }
+            CopyDatabase($"Data Source={restored};Pooling=False", $"Data Source={DbPath()}");
             await using (var db = await _dbf.CreateDbContextAsync(ct))
             {
                 db.LicenseStates.RemoveRange(db.LicenseStates);
@@ -115,11 +114,8 @@ public class BackupService
 
             Empty(_media.MediaDir);
             Empty(_templates.TemplatesDir);
-            foreach (var e in zip.Entries)
+            foreach (var (e, dest) in files)
             {
-                if (e.FullName == DbEntry || e.FullName.EndsWith('/')) continue;
-                var (root, rel) = Split(e.FullName);
-                var dest = Path.Combine(root!, rel);
                 Directory.CreateDirectory(Path.GetDirectoryName(dest)!);
                 e.ExtractToFile(dest, overwrite: true);
             }

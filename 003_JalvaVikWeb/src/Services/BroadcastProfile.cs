@@ -74,7 +74,8 @@ public static class BroadcastProfileCatalog
         return !beklenen.SetEquals(mevcut);
     }
 
-    private static HashSet<string> Parse(string? csv) =>
+    /// <summary>A CSV of object keys as a case-insensitive set; spaces and empty entries are dropped.</summary>
+    public static HashSet<string> Parse(string? csv) =>
         new((csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), StringComparer.OrdinalIgnoreCase);
 }
 

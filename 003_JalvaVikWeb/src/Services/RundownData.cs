@@ -1,4 +1,7 @@
 using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
+using JalvaVik.Domain;
+using JalvaVik.Infrastructure.Data;
 
 namespace JalvaVik.Web.Services;
 
@@ -45,6 +48,24 @@ public static class RundownData
     }
 
     public static string Write<T>(T value) => JsonSerializer.Serialize(value, Json);
+
+    /// <summary>
+    /// A rundown's rows and each row's elements, both in their stored order; the editor shows and
+    /// the desk runs them in this one order. Rows with no elements get no dictionary key.
+    /// </summary>
+    public static async Task<(List<RundownItem> Rows, Dictionary<int, List<RundownElement>> Elements)> LoadRowsAsync(
+        JalvaVikDbContext db, int rundownId)
+    {
+        var rows = await db.RundownItems.Where(i => i.RundownId == rundownId)
+            .OrderBy(i => i.Order).ThenBy(i => i.Id).AsNoTracking().ToListAsync();
+        var ids = rows.Select(s => s.Id).ToList();
+        // Skips the query when there are no rows.
+        var elements = ids.Count == 0
+            ? new()
+            : await db.RundownElements.Where(e => ids.Contains(e.ItemId))
+                .OrderBy(e => e.Order).ThenBy(e => e.Id).AsNoTracking().ToListAsync();
+        return (rows, elements.GroupBy(e => e.ItemId).ToDictionary(g => g.Key, g => g.ToList()));
+    }
 
     /// <summary>The settings a new element of the kind starts with; "{}" for a kind without settings.</summary>
     public static string DefaultJson(string kind) => kind switch

@@ -102,7 +102,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         await using var db = await DbFactory.CreateDbContextAsync();
         cfg = await db.SceneConfigs.AsNoTracking().FirstOrDefaultAsync(c => c.Id == 1) ?? new SceneConfig { Id = 1 };
         profileId = cfg.BroadcastProfile;
-        hiddenPanelObjs = ParseCsv(cfg.HiddenObjects);
+        hiddenPanelObjs = BroadcastProfileCatalog.Parse(cfg.HiddenObjects);
         layerOrder = SceneLayerCatalog.Normalize(cfg.LayerOrder);
 
         scenes = await db.Scenes.OrderBy(s => s.Order).ThenBy(s => s.Id).AsNoTracking().ToListAsync();
@@ -177,9 +177,6 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
 
     private static Task<List<LayoutWindow>> WindowsOf(JalvaVikDbContext db, int sceneId) =>
         db.LayoutWindows.Where(w => w.SceneId == sceneId).OrderBy(w => w.Order).ThenBy(w => w.Id).AsNoTracking().ToListAsync();
-
-    private static HashSet<string> ParseCsv(string? csv) =>
-        new((csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), StringComparer.OrdinalIgnoreCase);
 
     private static string Deger(ChangeEventArgs e) => e.Value?.ToString() ?? "";
 
@@ -743,7 +740,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         await using var db = await DbFactory.CreateDbContextAsync();
         if (await db.SceneConfigs.AsNoTracking().FirstOrDefaultAsync(c => c.Id == 1) is { } c)
             (cfg.BroadcastProfile, cfg.HiddenObjects) = (c.BroadcastProfile, c.HiddenObjects);
-        hiddenPanelObjs = ParseCsv(cfg.HiddenObjects);
+        hiddenPanelObjs = BroadcastProfileCatalog.Parse(cfg.HiddenObjects);
     }
 
     private bool ProfileCustomized => BroadcastProfileCatalog.IsCustomized(profileId, cfg.HiddenObjects);

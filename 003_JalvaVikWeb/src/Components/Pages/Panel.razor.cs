@@ -130,8 +130,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
 
     /// <summary>Hidden objects come as the catalog keys' CSV; unknown keys are dropped.</summary>
     private static HashSet<YObj> ParseHidden(string? csv) =>
-        (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Select(ParseYObj).OfType<YObj>().ToHashSet();
+        BroadcastProfileCatalog.Parse(csv).Select(ParseYObj).OfType<YObj>().ToHashSet();
 
     private bool IsHidden(YObj? o) => o is { } v && hiddenObjs.Contains(v);
 
@@ -215,11 +214,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         await using var db = await DbFactory.CreateDbContextAsync();
         rundowns = await db.Rundowns.OrderBy(r => r.Order).ThenBy(r => r.Id).AsNoTracking().ToListAsync();
         aktifAkis = rundowns.FirstOrDefault(r => r.Id == (id ?? cfg.ActiveRundownId)) ?? rundowns.FirstOrDefault();
-        akisSatirlari = aktifAkis is null ? new() : await db.RundownItems.Where(i => i.RundownId == aktifAkis.Id)
-            .OrderBy(i => i.Order).ThenBy(i => i.Id).AsNoTracking().ToListAsync();
-        var ids = akisSatirlari.Select(i => i.Id).ToList();
-        akisElemanlari = (await db.RundownElements.Where(e => ids.Contains(e.ItemId)).OrderBy(e => e.Order).ThenBy(e => e.Id)
-            .AsNoTracking().ToListAsync()).GroupBy(e => e.ItemId).ToDictionary(g => g.Key, g => g.ToList());
+        (akisSatirlari, akisElemanlari) = aktifAkis is null ? (new(), new()) : await RundownData.LoadRowsAsync(db, aktifAkis.Id);
         liveItemId = null;
         imlecIndex = 0;
         selItemId = akisSatirlari.FirstOrDefault()?.Id;

@@ -101,16 +101,7 @@ public partial class AkisEditor : ComponentBase
         // The rundown is found again by akisId, so a pick from the list, a new rundown or a
         // delete (akisId 0, the wizard) shows at once.
         akis = akislar.FirstOrDefault(r => r.Id == akisId);
-        satirlar = akis is null ? new() : await db.RundownItems.Where(i => i.RundownId == akis.Id)
-            .OrderBy(i => i.Order).ThenBy(i => i.Id).AsNoTracking().ToListAsync();
-        List<int> ids = satirlar.Select(s => s.Id).ToList();
-        // Skips the query when there are no rows.
-        List<RundownElement> elemListesi = ids.Count == 0
-            ? new()
-            : await db.RundownElements.Where(e => ids.Contains(e.ItemId))
-                .OrderBy(e => e.Order).ThenBy(e => e.Id).AsNoTracking().ToListAsync();
-        // Rows with no elements get no dictionary key.
-        elemanlar = elemListesi.GroupBy(e => e.ItemId).ToDictionary(g => g.Key, g => g.ToList());
+        (satirlar, elemanlar) = akis is null ? (new(), new()) : await RundownData.LoadRowsAsync(db, akis.Id);
         // Seçili satır geçerli değilse ilk satıra düş.
         if (selSatirId is null || satirlar.All(s => s.Id != selSatirId))
             selSatirId = satirlar.FirstOrDefault()?.Id;

@@ -231,9 +231,9 @@
         if (!t || !t.active || !t.text) { layers.Ticker.innerHTML = ''; return; }
         const text = t.upper ? String(t.text).toLocaleUpperCase('tr-TR') : t.text;
         layers.Ticker.innerHTML = `<div class="ticker"><div class="ticker-run"><span>${esc(text)}</span></div></div>`;
+        // The run travels its own width (the 1920px lead-in plus the text) at speed px/s.
         const run = layers.Ticker.querySelector('.ticker-run');
-        const width = run.scrollWidth + 1920;
-        run.style.animationDuration = (width / Math.max(10, t.speed || 90)) + 's';
+        run.style.animationDuration = (run.scrollWidth / Math.max(10, t.speed || 90)) + 's';
     }
     function setKulak(k) {
         layers.Kulak.innerHTML = k && k.active && k.text

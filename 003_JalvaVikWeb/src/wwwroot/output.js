@@ -70,7 +70,7 @@
             case 'Gol': return { ...d, label: d.glabel || d.headline || d.game || 'GOL!', scorer: d.player, team: d.teamName,
                 score: d.score || d.scoreText, color: d.teamColor || d.colorHome };
             case 'SporOlay': return { ...d, color: d.colorHome || d.colorAway };
-            case 'Lineup': return { ...d, team: { ...(d.team || {}), color: d.team && d.team.colorHome } };
+            case 'Lineup': { const color = d.team && d.team.colorHome; return { ...d, color, team: { ...(d.team || {}), color } }; }
             case 'Anket': return { ...d, options: polled(d) };
             default: return d;
         }
@@ -256,13 +256,13 @@
     let region = { x: 540, y: 180, w: 1180, h: 740 }, content = null;
     function setContentRegion(r) { if (r) region = r; drawContent(); }
     function setContent(c) { content = c; drawContent(); }
-    // The image covers the region at zoom 100, centred, then moves by offsetX/offsetY region pixels.
+    // The image covers the region at zoom 1 (a factor: 1.5 is 150 %), centred, then moves by offsetX/offsetY region pixels.
     function drawContent() {
         if (!content || !content.image) { layers.Gorsel.innerHTML = ''; return; }
         layers.Gorsel.innerHTML = `<div class="content" style="left:${region.x}px;top:${region.y}px;width:${region.w}px;height:${region.h}px"><img></div>`;
         const im = layers.Gorsel.querySelector('img');
         im.onload = () => {
-            const s = Math.max(region.w / im.naturalWidth, region.h / im.naturalHeight) * (content.zoom || 100) / 100;
+            const s = Math.max(region.w / im.naturalWidth, region.h / im.naturalHeight) * (content.zoom || 1);
             const w = im.naturalWidth * s, h = im.naturalHeight * s;
             Object.assign(im.style, { width: w + 'px', height: h + 'px',
                 left: (region.w - w) / 2 + (content.offsetX || 0) + 'px', top: (region.h - h) / 2 + (content.offsetY || 0) + 'px' });

@@ -39,7 +39,8 @@ public sealed partial class LicenseService
         if (denemeBitis is { } bit && denemeKullanildi)
             return new(false, false, true, "EXPIRED", mesaj ?? "Deneme süresi doldu.", ValidUntil: bit, TrialUsed: true);
 
-        if (st.IsLicensed && st.Trial && denemeBitis is { } son &&
+        // A trial runs only from its start to its end: a start after now is no running trial.
+        if (st.IsLicensed && st.Trial && denemeBitis is { } son && st.TrialStartedAt <= now &&
             fps.Contains(st.MachineFingerprint, StringComparer.OrdinalIgnoreCase))
         {
             var kalan = (int)Math.Ceiling((son - now).TotalDays);

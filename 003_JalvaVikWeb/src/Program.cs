@@ -63,25 +63,7 @@ await using (var db = await app.Services.GetRequiredService<IDbContextFactory<Ja
     }
     cfgAtStart = cfg;
 
-    // The live state is filled from the stored settings, so an output that connects after a
-    // restart gets the same look.
-    var live = app.Services.GetRequiredService<SceneStateService>();
-    var templates = app.Services.GetRequiredService<TemplateService>();
-    templates.RefreshInstalledPresets();
-    live.SetTemplates(SceneMapper.Templates(templates));
-    live.SetTheme(SceneMapper.Theme(cfg));
-    live.SetLayers(SceneMapper.Layers(cfg));
-    live.SetContentRegion(SceneMapper.ContentRegion(cfg));
-    live.SetLogo(cfg.LogoActive ? cfg.LogoPath : null);
-    if (cfg.TickerActive) live.SetTicker(SceneMapper.Ticker(cfg));
-    if (cfg.KulakActive) live.SetKulak(SceneMapper.Kulak(cfg));
-    if (cfg.ClockActive) live.SetClock(SceneMapper.Clock(cfg));
-    if (cfg.ActiveSceneId is int sceneId && await db.Scenes.FindAsync(sceneId) is { } scene)
-    {
-        live.SetActiveSceneId(sceneId);
-        live.SetWindows(SceneMapper.Windows(await db.LayoutWindows.Where(w => w.SceneId == sceneId).ToListAsync()));
-        live.SetBackground(SceneMapper.Background(scene));
-    }
+    await app.Services.GetRequiredService<GraphicsBroadcaster>().LoadAsync(db, cfg, app.Services.GetRequiredService<TemplateService>());
 }
 
 // After a restart (or a change of this machine's address) OBS reloads its /output browser sources.

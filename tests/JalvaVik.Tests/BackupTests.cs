@@ -1,10 +1,13 @@
 using System.IO.Compression;
+using System.Text.Json;
 using Bunit;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Components.Pages;
+using JalvaVik.Web.Hubs;
 
 namespace JalvaVik.Tests;
 
@@ -20,7 +23,7 @@ public class BackupTests
             db.Scenes.Add(new Scene { Name = "Stüdyo" });
             await db.SaveChangesAsync();
         }
-        await using var ctx = app.Components(typeof(BackupService));
+        await using var ctx = app.Components(typeof(BackupService), typeof(GraphicsBroadcaster), typeof(TemplateService));
         var page = ctx.Render<Backup>();
         Assert.Equal(["2", "0", "1"], page.FindAll(".lt-stat b").Select(b => b.TextContent));
         Assert.Contains(app.DbFile, page.Find(".lt-path code").TextContent);
@@ -55,6 +58,32 @@ public class BackupTests
         Assert.Equal(["Kept"], await check.Teams.Select(t => t.Name).ToListAsync());
         Assert.True(media.Exists(logo));
         Assert.Equal("this machine", (await check.LicenseStates.SingleAsync()).Holder);
+    }
+
+    [Fact]
+    public async Task A_restore_on_the_page_gives_the_outputs_the_backups_theme_and_logo()
+    {
+        await using var app = new AppFactory();
+        async Task Look(string accent, bool logo)
+        {
+            await using var db = app.Db();
+            var c = await db.SceneConfigs.SingleAsync();
+            (c.ThemeAccent, c.LogoActive, c.LogoPath) = (accent, logo, "/media/logo.png");
+            await db.SaveChangesAsync();
+        }
+        await Look("#112233", true);
+        var zip = await (await app.CreateClient().GetAsync("/api/yedek/indir")).Content.ReadAsByteArrayAsync();
+        await Look("#445566", false);
+
+        await using var ctx = app.Components(typeof(BackupService), typeof(GraphicsBroadcaster), typeof(TemplateService));
+        var page = ctx.Render<Backup>();
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(zip, "yedek.zip", contentType: "application/zip"));
+        var live = app.Services.GetRequiredService<SceneStateService>();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Equal("#112233", JsonSerializer.SerializeToElement(live.Capture().Theme).GetProperty("accent").GetString());
+            Assert.Equal("/media/logo.png", live.Capture().Logo);
+        }, TimeSpan.FromSeconds(10));
     }
 
     [Fact]

@@ -57,12 +57,14 @@ public class DesignerTests
             await db.SaveChangesAsync();
         }
         app.Services.GetRequiredService<SceneStateService>().SetActiveSceneId(id);
+        app.Services.GetRequiredService<SceneStateService>().SetBackground(new { color = "#112233" });
         Click(page, "Delete scene");
         await using var check = app.Db();
         Assert.Equal(["Sahne 1"], await check.Scenes.Select(s => s.Name).ToListAsync());
         Assert.Empty(check.LayoutWindows);
         Assert.Null((await check.SceneConfigs.SingleAsync()).ActiveSceneId);
         Assert.Null(app.Services.GetRequiredService<SceneStateService>().ActiveSceneId);
+        Assert.Null(app.Services.GetRequiredService<SceneStateService>().Capture().Background);
     }
 
     [Fact]
@@ -87,6 +89,14 @@ public class DesignerTests
         Assert.Equal((0, 0, 960, 540), (dragged!.X, dragged.Y, dragged.Width, dragged.Height));
         Assert.True(state.IsPending(scene.Id));
         Assert.Equal(3, await app.Db().LayoutWindows.CountAsync());
+
+        // Names typed on cards that are not selected are saved on their own windows.
+        foreach (var (old, name) in new[] { ("Pencere 1", "Sol"), ("Pencere 2", "Orta") })
+        {
+            page.Find($"input[value='{old}']").Input(name);
+            page.Find($"input[value='{name}']").Change(name);
+        }
+        Assert.Equal(["Sol", "Orta", "Pencere 3"], await app.Db().LayoutWindows.OrderBy(w => w.Order).Select(w => w.Name).ToListAsync());
     }
 
     [Fact]

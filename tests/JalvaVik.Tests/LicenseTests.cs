@@ -103,13 +103,15 @@ public class LicenseTests
         Assert.InRange((t.ValidUntil - again.ValidUntil)!.Value.TotalSeconds, 0, 1);
     }
 
-    [Fact]
-    public async Task A_trial_whose_window_passed_is_expired_used_and_refused()
+    [Theory]
+    [InlineData(-40, "EXPIRED", true, "dolmuş")]
+    [InlineData(3650, "DEMO", false, "geri yüklendi")]
+    public async Task A_trial_outside_its_window_does_not_run(int startDays, string durum, bool used, string message)
     {
         using var db = new TestDb();
         await using (var ctx = db.Factory.CreateDbContext())
         {
-            var start = DateTimeOffset.UtcNow.AddDays(-40);
+            var start = DateTimeOffset.UtcNow.AddDays(startDays);
             ctx.LicenseStates.Add(new LicenseState
             {
                 IsLicensed = true, Trial = true, TrialStartedAt = start, ValidUntil = DateTimeOffset.UtcNow.AddDays(5),
@@ -119,12 +121,12 @@ public class LicenseTests
         }
         var svc = Service(db, new LicenseKeyRing());
         var s = await svc.RefreshAsync();
-        Assert.True(s.Demo && s.TrialUsed);
-        Assert.Equal("EXPIRED", s.Durum);
+        Assert.True(s.Demo);
+        Assert.Equal((durum, used), (s.Durum, s.TrialUsed));
 
         var refused = await svc.StartTrialAsync();
         Assert.False(refused.Trial);
-        Assert.Contains("dolmuş", refused.Mesaj);
+        Assert.Contains(message, refused.Mesaj);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
 using JalvaVik.Domain;
 using JalvaVik.Web.Components.Shared;
@@ -36,6 +37,9 @@ public class RundownTests
             Assert.Equal("Gece", r.Name);
             Assert.Equal(r.Id, (await db.SceneConfigs.SingleAsync()).ActiveRundownId);
         }
+        ctx.Services.GetRequiredService<ILocalization>().SetCulture("tr");
+        ed.WaitForAssertion(() => Assert.Equal("Akış", ed.Find(".ak-lbl").TextContent));
+        ctx.Services.GetRequiredService<ILocalization>().SetCulture("en");
         Click(ed, "Delete rundown");
         await using var check = app.Db();
         Assert.Empty(check.Rundowns);

@@ -1,4 +1,8 @@
 using Microsoft.AspNetCore.SignalR;
+using Microsoft.EntityFrameworkCore;
+using JalvaVik.Domain;
+using JalvaVik.Infrastructure.Data;
+using JalvaVik.Infrastructure.Services;
 
 namespace JalvaVik.Web.Hubs;
 
@@ -158,6 +162,27 @@ public class GraphicsBroadcaster
     {
         _scene.SetTemplates(templates);
         return Outputs.SendAsync("SetTemplates", templates);
+    }
+
+    /// <summary>
+    /// Fills the live state from the stored settings and sends it to the open outputs: at start,
+    /// so an output that connects after a restart gets the same look, and after a restore.
+    /// </summary>
+    public async Task LoadAsync(JalvaVikDbContext db, SceneConfig cfg, TemplateService templates)
+    {
+        templates.RefreshInstalledPresets();
+        await SetTemplates(SceneMapper.Templates(templates));
+        await SetTheme(SceneMapper.Theme(cfg));
+        await SetLayers(SceneMapper.Layers(cfg));
+        await SetContentRegion(SceneMapper.ContentRegion(cfg));
+        await SetLogo(cfg.LogoActive ? cfg.LogoPath : null);
+        await SetTicker(cfg.TickerActive ? SceneMapper.Ticker(cfg) : null!);
+        await SetKulak(cfg.KulakActive ? SceneMapper.Kulak(cfg) : null!);
+        await SetClock(cfg.ClockActive ? SceneMapper.Clock(cfg) : null!);
+        var scene = cfg.ActiveSceneId is int sceneId ? await db.Scenes.FindAsync(sceneId) : null;
+        _scene.SetActiveSceneId(scene?.Id);
+        await SetWindows(scene is null ? null! : SceneMapper.Windows(await db.LayoutWindows.Where(w => w.SceneId == scene.Id).ToListAsync()));
+        await SetBackground(scene is null ? null! : SceneMapper.Background(scene));
     }
 
     public Task SetBant(GraphicCommand cmd) => TakePersistent(cmd);

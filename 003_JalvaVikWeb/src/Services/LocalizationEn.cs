@@ -103,7 +103,7 @@ public static class LocalizationEn
         ["lisans.sahip"] = "Holder",
         ["lisans.tur"] = "Tier",
         ["lisans.bitis"] = "Valid until",
-        ["lisans.gun"] = "({0} days)",
+        ["lisans.gun"] = "{0} days",
         ["lisans.suresiz"] = "unlimited",
         ["lisans.b1"] = "1. This computer's machine id",
         ["lisans.makine_kimligi"] = "Machine id",

@@ -103,7 +103,7 @@ public static class LocalizationTr
         ["lisans.sahip"] = "Sahibi",
         ["lisans.tur"] = "Tür",
         ["lisans.bitis"] = "Geçerlilik sonu",
-        ["lisans.gun"] = "({0} gün)",
+        ["lisans.gun"] = "{0} gün",
         ["lisans.suresiz"] = "süresiz",
         ["lisans.b1"] = "1. Bu bilgisayarın makine kimliği",
         ["lisans.makine_kimligi"] = "Makine kimliği",

@@ -87,6 +87,18 @@ public static class RundownData
         _ => "{}",
     };
 
+    /// <summary>A row's window mode as the rundown editor and the desk show it.</summary>
+    public static string PencereMetni(RundownItem it, List<Scene> scenes, ILocalization L) => it.WindowMode switch
+    {
+        "sahne" => L.T("akis.pencereler_sahne") + " " + (scenes.FirstOrDefault(s => s.Id == it.SceneId)?.Name ?? L.T("akis.sahne_secilmedi")),
+        "kaldir" => L.T("akis.pencereler_kalkar"),
+        _ => L.T("akis.pencereler_korunur"),
+    };
+
+    /// <summary>An element's name as the rundown editor and the desk show it.</summary>
+    public static string ElemanAdi(string kind, ILocalization L) =>
+        SceneObjectCatalog.Find(kind) is { } so ? L.TOr(so.TagKey, so.Tag) : kind;
+
     /// <summary>One line describing the element's settings, for the row list and tooltips.</summary>
     public static string Summary(string kind, string json, ILocalization L)
     {

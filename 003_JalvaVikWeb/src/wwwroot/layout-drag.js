@@ -7,7 +7,9 @@ let drag = null;
 function down(e) {
     const win = e.target.closest('.pv-window');
     if (!win || !dotnet || e.button !== 0) return;
-    const stage = win.parentElement.getBoundingClientRect();
+    const p = win.parentElement, outer = p.getBoundingClientRect();
+    // The preview draws inside the stage's border: its inner box is what shows 1920x1080.
+    const stage = { left: outer.left + p.clientLeft, top: outer.top + p.clientTop, width: p.clientWidth, height: p.clientHeight };
     const box = win.getBoundingClientRect();
     drag = {
         win, resize: !!e.target.closest('.pv-resize'), sx: 1920 / stage.width, sy: 1080 / stage.height,

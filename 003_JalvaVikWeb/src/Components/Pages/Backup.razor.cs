@@ -19,6 +19,8 @@ public class Backup : ComponentBase, IDisposable
     [Inject] private IJSRuntime JS { get; set; } = default!;
     [Inject] private IDbContextFactory<JalvaVikDbContext> DbFactory { get; set; } = default!;
     [Inject] private BackupService Yedekleme { get; set; } = default!;
+    [Inject] private JalvaVik.Web.Hubs.GraphicsBroadcaster Broadcaster { get; set; } = default!;
+    [Inject] private TemplateService Templates { get; set; } = default!;
 
     private string dbPath = "";
     private string takimSayisi = "…";
@@ -322,8 +324,13 @@ public class Backup : ComponentBase, IDisposable
                 // end of the try block, before the finally deletes the file.
                 await using var zip = File.OpenRead(temp);
                 (ok, msg) = await Yedekleme.RestoreAsync(zip);
-                // Counts are reloaded only after a successful restore.
-                if (ok) await OzetYukle();
+                // Counts and the outputs' live state are reloaded only after a successful restore.
+                if (ok)
+                {
+                    await OzetYukle();
+                    await using var db = await DbFactory.CreateDbContextAsync();
+                    if (await db.SceneConfigs.FindAsync(1) is { } cfg) await Broadcaster.LoadAsync(db, cfg, Templates);
+                }
             }
             finally { try { File.Delete(temp); } catch { } }
         }

@@ -342,6 +342,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
             SceneState.SetActiveSceneId(null);
             SceneState.ClearPending(id);
             await Broadcaster.SetWindows(Array.Empty<object>());
+            await Broadcaster.SetBackground(null!);
         }
         if (cfg.ActiveSceneId == id) cfg.ActiveSceneId = null;
         scenes.Remove(currentScene);
@@ -396,12 +397,8 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
     private void SelectWindowCard(LayoutWindow w) => selWinId = w.Id;
     private void OnWindowNameInput(LayoutWindow w, ChangeEventArgs e) => w.Name = Deger(e);
 
-    /// <summary>Saves the window whose name was typed (the selected one, or every window when none is).</summary>
-    private async Task OnChanged()
-    {
-        foreach (var w in SelectedWindow is { } sel ? [sel] : windows) await Kaydet(w);
-        IsaretleCanli();
-    }
+    /// <summary>Saves the window whose name was typed.</summary>
+    private Task OnChanged(LayoutWindow w) => SaveWindow(w);
 
     private async Task DeleteWindow(LayoutWindow w)
     {
@@ -1374,7 +1371,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         // oninput updates the name on each keystroke so that the badge and preview follow the
         // typing. onchange then runs OnChanged once the edit is committed.
         b.AddAttribute(275, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => OnWindowNameInput(w, e)));
-        b.AddAttribute(276, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnChanged));
+        b.AddAttribute(276, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, () => OnChanged(w)));
         b.AddAttribute(277, "style", "flex:1;font-weight:600");
         // Propagation is stopped so that clicking into the field does not also fire the card's
         // select handler.

@@ -16,7 +16,7 @@ using System.Globalization;
 
 namespace JalvaVik.Web.Components.Shared;
 
-public partial class AkisEditor : ComponentBase
+public partial class AkisEditor : ComponentBase, IDisposable
 {
     private int akisId;                       // 0 → "Yeni akış" sihirbazı
     private Rundown? akis;
@@ -44,14 +44,7 @@ public partial class AkisEditor : ComponentBase
         StringComparer.OrdinalIgnoreCase);
 
     private bool YayindaAcik => akis is not null && cfg.ActiveRundownId == akis.Id;
-    private string SahneAdi(List<Scene> liste, int? id) =>
-        liste.FirstOrDefault(s => s.Id == id)?.Name ?? L.T("akis.sahne_secilmedi");
-    private string PencereMetni(RundownItem it) => it.WindowMode switch
-    {
-        "sahne" => L.T("akis.pencereler_sahne") + " " + SahneAdi(scenes, it.SceneId),
-        "kaldir" => L.T("akis.pencereler_kalkar"),
-        _ => L.T("akis.pencereler_korunur"),
-    };
+    private string PencereMetni(RundownItem it) => RundownData.PencereMetni(it, scenes, L);
 
     protected override async Task OnInitializedAsync()
     {
@@ -60,8 +53,14 @@ public partial class AkisEditor : ComponentBase
         var uri = new Uri(Nav.Uri);
         var q = HttpUtility.ParseQueryString(uri.Query);
         if (int.TryParse(q.Get("id"), out var id)) akisId = id;
+        L.CultureChanged += DilDegisti;
         await Load();
     }
+
+    /// <summary>The event may fire off the render thread, so marshal the redraw.</summary>
+    private void DilDegisti() => InvokeAsync(StateHasChanged);
+    /// <summary>Unsubscribe so the service stops holding this disposed editor.</summary>
+    public void Dispose() => L.CultureChanged -= DilDegisti;
 
     private async Task Load()
     {

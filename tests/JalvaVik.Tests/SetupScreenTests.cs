@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Bunit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -58,6 +59,17 @@ public class SetupScreenTests
         Assert.Equal("rtl", L.Dir);
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "localStorage.setItem" && (string?)i.Arguments[1] == "ar");
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "document.documentElement.setAttribute" && (string?)i.Arguments[1] == "rtl");
+    }
+
+    [Theory]
+    [InlineData("fr")]
+    public void A_filled_catalog_holds_every_English_key_with_the_same_placeholders(string culture)
+    {
+        static string[] Holes(string s) => Regex.Matches(s, @"\{\d+\}").Select(m => m.Value).Order().ToArray();
+        Assert.Empty(Localization.MissingKeys(culture));
+        var L = new Localization();
+        L.SetCulture(culture);
+        Assert.All(LocalizationEn.Strings, e => Assert.Equal(Holes(e.Value), Holes(L.T(e.Key))));
     }
 
     [Fact]

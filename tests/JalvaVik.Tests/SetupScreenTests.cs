@@ -64,6 +64,7 @@ public class SetupScreenTests
     [Theory]
     [InlineData("fr")]
     [InlineData("de")]
+    [InlineData("es")]
     public void A_filled_catalog_holds_every_English_key_with_the_same_placeholders(string culture)
     {
         static string[] Holes(string s) => Regex.Matches(s, @"\{\d+\}").Select(m => m.Value).Order().ToArray();

@@ -67,6 +67,7 @@ public class SetupScreenTests
     [InlineData("es")]
     [InlineData("it")]
     [InlineData("ru")]
+    [InlineData("ja")]
     public void A_filled_catalog_holds_every_English_key_with_the_same_placeholders(string culture)
     {
         static string[] Holes(string s) => Regex.Matches(s, @"\{\d+\}").Select(m => m.Value).Order().ToArray();

@@ -68,6 +68,7 @@ public class SetupScreenTests
     [InlineData("it")]
     [InlineData("ru")]
     [InlineData("ja")]
+    [InlineData("ar")]
     public void A_filled_catalog_holds_every_English_key_with_the_same_placeholders(string culture)
     {
         static string[] Holes(string s) => Regex.Matches(s, @"\{\d+\}").Select(m => m.Value).Order().ToArray();
@@ -78,14 +79,14 @@ public class SetupScreenTests
     }
 
     [Fact]
-    public void Texts_fall_back_to_English_and_unknown_cultures_are_ignored()
+    public void Texts_come_from_the_chosen_catalog_and_unknown_cultures_and_keys_are_ignored()
     {
         var L = new Localization();
         L.SetCulture("ar");
-        Assert.Equal("On Air", L.T("nav.yayin"));
+        Assert.Equal("على الهواء", L.T("nav.yayin"));
         L.SetCulture("xx");
         Assert.Equal("ar", L.CurrentCulture);
         Assert.Equal("nope.key", L.T("nope.key"));
-        Assert.Equal("{0} players".Replace("{0}", "3"), L.T("baslangic.oyuncu_sayisi", 3));
+        Assert.Equal("3 لاعبين", L.T("baslangic.oyuncu_sayisi", 3));
     }
 }

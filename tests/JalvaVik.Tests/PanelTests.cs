@@ -375,6 +375,8 @@ public class PanelTests
         await using var ctx = Context(app);
         var page = Open(ctx, "skor");
         Assert.Equal("/output.html?monitor=1", page.Find("iframe.monitor-frame").GetAttribute("src"));
+        ctx.Services.GetRequiredService<ILocalization>().SetCulture("tr");
+        page.WaitForAssertion(() => Assert.Equal("Program monitörü", page.Find("iframe.monitor-frame").GetAttribute("title")));
     }
 
     [Fact]

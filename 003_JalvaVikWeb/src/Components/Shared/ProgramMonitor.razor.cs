@@ -28,6 +28,10 @@ public class ProgramMonitor : ComponentBase, IAsyncDisposable
     /// </summary>
     private string? Baslik => Title is null ? L.T("monitor.baslik") : (Title.Length > 0 ? Title : null);
 
+    protected override void OnInitialized() => L.CultureChanged += DilDegisti;
+    /// <summary>The event may fire off the render thread, so marshal the redraw.</summary>
+    private void DilDegisti() => InvokeAsync(StateHasChanged);
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
@@ -72,6 +76,7 @@ public class ProgramMonitor : ComponentBase, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        L.CultureChanged -= DilDegisti;
         // mod is null when disposal comes before the import finished.
         if (mod is not null)
         {

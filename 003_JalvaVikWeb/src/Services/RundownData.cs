@@ -95,7 +95,7 @@ public static class RundownData
         _ => L.T("akis.pencereler_korunur"),
     };
 
-    /// <summary>An element's name as the rundown editor and the desk show it.</summary>
+    /// <summary>An element's name as the rundown editor and the desk show it; a kind missing from the catalog shows as it is.</summary>
     public static string ElemanAdi(string kind, ILocalization L) =>
         SceneObjectCatalog.Find(kind) is { } so ? L.TOr(so.TagKey, so.Tag) : kind;
 

@@ -270,7 +270,7 @@ public partial class AkisEditor : ComponentBase
                     // The hover title uses the same summary the middle column prints for the
                     // selected row's graphics.
                     builder.AddAttribute(130, "title", RundownData.Summary(el.Kind, el.DataJson, L));
-                    builder.AddContent(131, so is null ? el.Kind : L.TOr(so.TagKey, so.Tag));
+                    builder.AddContent(131, RundownData.ElemanAdi(el.Kind, L));
                     builder.CloseElement();
                 }
                 // The hint appears only when the row has no graphics, which is also when the loop
@@ -590,7 +590,7 @@ public partial class AkisEditor : ComponentBase
                 builder.OpenElement(303, "span");
                 builder.AddAttribute(304, "class", "ak-tag");
                 builder.AddAttribute(305, "style", "background:" + (so?.Color ?? "#262e42") + ";color:" + (so?.Fg ?? "#fff"));
-                builder.AddContent(306, so is null ? el.Kind : L.TOr(so.TagKey, so.Tag));
+                builder.AddContent(306, RundownData.ElemanAdi(el.Kind, L));
                 builder.CloseElement();
                 builder.OpenElement(308, "span");
                 builder.AddAttribute(309, "class", "ak-el-ozet");

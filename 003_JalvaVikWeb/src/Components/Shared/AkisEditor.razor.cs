@@ -503,7 +503,7 @@ public partial class AkisEditor : ComponentBase, IDisposable
         string bg = obj?.Color ?? "#262e42";
         string fg = obj?.Fg ?? "#fff";
         // Kinds missing from the catalog show their raw kind string as the tag.
-        string tag = obj is null ? kind : L.TOr(obj.TagKey, obj.Tag);
+        string tag = ElemanAdi(kind, L);
         string pos; string title = ""; string sub = "";
         switch (kind)
         {

@@ -18,8 +18,9 @@ public static class TabularImportService
     public record ImportResult<T>(List<T> Rows, int Skipped, string Note);
 
     /// <summary>
-    /// Compared against the trimmed, lower-cased cells of the first line. "11" is a header name
-    /// here, but a first line made only of integers is never treated as a header.
+    /// Compared against the trimmed, lower-cased cells of the first line. A number cell never
+    /// marks a header, so a headerless roster whose first player wears 11 keeps that player; "11"
+    /// still names the starter column once another cell has marked the header.
     /// </summary>
     private static readonly HashSet<string> BilinenBasliklar = new(StringComparer.OrdinalIgnoreCase)
     {
@@ -204,7 +205,7 @@ public static class TabularImportService
         var ayrac = AyracSec(lines[0]);
         var kolonlar = lines.Select(l => SatirBol(l, ayrac)).ToList();
         var ilk = kolonlar[0].Select(c => c.Trim().ToLowerInvariant()).ToArray();
-        bool baslikli = ilk.Any(c => BilinenBasliklar.Contains(c))
+        bool baslikli = ilk.Any(c => BilinenBasliklar.Contains(c) && !int.TryParse(c, out _))
                         && !ilk.All(c => int.TryParse(c, out _));
         return baslikli
             ? (ilk, kolonlar.Skip(1).ToList(), ayrac)
@@ -241,13 +242,13 @@ public static class TabularImportService
         return s.ToArray();
     }
 
-    /// <summary>Her alan için adaylarından birine uyan TAM başlık indeksi (-1 = yok).</summary>
+    /// <summary>Her alan için adaylarından birine uyan TAM başlık indeksi (-1 = başlıksız dosya; başlıkta yoksa int.MaxValue = boş).</summary>
     private static int[] KolonHarita(string[]? basliklar, params string[][] adKumeleri)
     {
         var res = new int[adKumeleri.Length];
         for (int i = 0; i < adKumeleri.Length; i++)
         {
-            res[i] = -1;
+            res[i] = basliklar == null ? -1 : int.MaxValue;
             if (basliklar == null) continue;
             for (int k = 0; k < basliklar.Length; k++)
                 if (adKumeleri[i].Any(a => string.Equals(basliklar[k], a, StringComparison.OrdinalIgnoreCase)))
@@ -258,8 +259,8 @@ public static class TabularImportService
 
     private static string Al(string[] alanlar, int idx, int varsayilan)
     {
-        // An index of -1 means the header did not name this field, so the positional default is
-        // used. Lines too short for the index give an empty string.
+        // An index of -1 means the file has no header, so the positional default is used. Lines
+        // too short for the index give an empty string, as does a field the header leaves out.
         var i = idx >= 0 ? idx : varsayilan;
         return i >= 0 && i < alanlar.Length ? alanlar[i] : "";
     }

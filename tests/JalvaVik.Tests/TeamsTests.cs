@@ -188,5 +188,10 @@ public class TeamsTests
         Assert.Equal(("Galatasaray", "GS"), (semicolon.Rows[0].Name, semicolon.Rows[0].ShortName));
         Assert.Equal("Arsenal", comma.Rows[0].Name);
         Assert.Equal([(9, true), (0, false)], tab.Rows.Select(r => (r.Number, r.IsStarter)));
+
+        var headerless = TabularImportService.ParsePlayers("11;Ahmet;F;evet\n7;Mehmet;O;hayır");
+        Assert.Equal([("Ahmet", 11, "F"), ("Mehmet", 7, "O")], headerless.Rows.Select(r => (r.Name, r.Number, r.Position)));
+        var noShortColumn = TabularImportService.ParseTeams("name;color1\nKartal;#112233");
+        Assert.Equal(("", "#112233"), (noShortColumn.Rows[0].ShortName, noShortColumn.Rows[0].Color1));
     }
 }

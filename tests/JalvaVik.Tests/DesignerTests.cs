@@ -44,13 +44,14 @@ public class DesignerTests
         await using var ctx = Context(app);
         var page = Open(app, ctx);
         Click(page, "+ New scene");
-        page.FindAll("input")[0].Change("Dış çekim");
+        page.FindAll("input")[0].Change("Dış çekim <Canlı>");
+        Assert.Contains(page.FindAll("span"), s => s.TextContent.StartsWith("Builds the OBS scene Dış çekim <Canlı> with"));
         page.Find("input[maxlength='6']").Change("dışçekimx");
         Click(page, "+ Window");
         int id;
         await using (var db = app.Db())
         {
-            var s = await db.Scenes.SingleAsync(x => x.Name == "Dış çekim");
+            var s = await db.Scenes.SingleAsync(x => x.Name == "Dış çekim <Canlı>");
             Assert.Equal("DIŞÇEK", s.ShortName);
             id = s.Id;
             (await db.SceneConfigs.SingleAsync()).ActiveSceneId = id;

@@ -54,7 +54,10 @@ public class SetupScreenTests
         Assert.Equal("tr", L.CurrentCulture);
         Assert.Equal("Yayın", L.T("nav.yayin"));
 
+        Assert.Equal("false", picker.Find("button").GetAttribute("aria-expanded"));
         picker.Find("button").Click();
+        Assert.Equal("true", picker.Find("button").GetAttribute("aria-expanded"));
+        Assert.All(picker.FindAll("button[role=option]"), b => Assert.Equal(b.TextContent.Contains("Türkçe") ? "true" : "false", b.GetAttribute("aria-selected")));
         picker.FindAll("button[role=option]").Single(b => b.TextContent.Contains("العربية")).Click();
         Assert.Equal("rtl", L.Dir);
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "localStorage.setItem" && (string?)i.Arguments[1] == "ar");

@@ -1280,7 +1280,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
             b.CloseElement();
             RenderButton(b, 434, MixerFetchSources, BtnGhost, L.T("hazirlik.kaynak_yenile"));
             b.CloseElement();
-            RenderHtml(b, 439, "span", "font-size:11px;color:#7d879e;line-height:1.5", L.T("hazirlik.obs_kur_metin", currentScene?.Name ?? ""));
+            RenderHtml(b, 439, "span", "font-size:11px;color:#7d879e;line-height:1.5", L.T("hazirlik.obs_kur_metin", System.Net.WebUtility.HtmlEncode(currentScene?.Name ?? "")));
             // obsSceneOk chooses green or red. The message appears only after a setup attempt has
             // set it.
             if (obsSceneMsg != null)

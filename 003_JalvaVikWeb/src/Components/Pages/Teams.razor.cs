@@ -1070,7 +1070,7 @@ public class Teams : ComponentBase, IDisposable
             b.AddAttribute(748, "class", "lt-chk " + (r.Ilk ? "on" : ""));
             // No cap is enforced on starters here; the header only marks the count as "over".
             b.AddAttribute(749, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => r.Ilk = !r.Ilk));
-            b.AddAttribute(750, "aria-pressed", r.Ilk);
+            b.AddAttribute(750, "aria-pressed", r.Ilk ? "true" : "false");
             b.AddContent(751, r.Ilk ? "✓" : "");
             b.CloseElement();
             b.CloseElement();

@@ -37,7 +37,7 @@ public class DilSecici : ComponentBase, IDisposable
         builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => acik = !acik));
         builder.AddAttribute(5, "title", L.T("dil.sec"));
         builder.AddAttribute(6, "aria-haspopup", "listbox");
-        builder.AddAttribute(7, "aria-expanded", acik);
+        builder.AddAttribute(7, "aria-expanded", acik ? "true" : "false");
         builder.OpenElement(8, "span");
         builder.AddAttribute(9, "class", "dil-sec-bayrak");
         builder.AddContent(10, Bayrak);
@@ -58,7 +58,7 @@ public class DilSecici : ComponentBase, IDisposable
                 builder.OpenElement(17, "button");
                 builder.AddAttribute(18, "type", "button");
                 builder.AddAttribute(19, "role", "option");
-                builder.AddAttribute(20, "aria-selected", secili);
+                builder.AddAttribute(20, "aria-selected", secili ? "true" : "false");
                 builder.AddAttribute(21, "class", secili ? "on" : null);
                 builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Sec(code)));
                 builder.OpenElement(23, "span");

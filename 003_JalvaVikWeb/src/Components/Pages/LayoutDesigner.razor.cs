@@ -40,7 +40,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
     private ElementReference previewEl;
     private IJSObjectReference? dragModule;
     private DotNetObjectReference<LayoutDesigner>? selfRef;
-    private bool subscribed;
+    private bool subscribed, kapandi;
     /// <summary>
     /// Tri-state: null means no template check has run yet, distinct from a failed check.
     /// </summary>
@@ -138,6 +138,8 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         {
             selfRef = DotNetObjectReference.Create(this);
             dragModule = await JS.InvokeAsync<IJSObjectReference>("import", "/layout-drag.js");
+            // Disposed while the import was pending: selfRef is gone and DisposeAsync found no module.
+            if (kapandi) { await dragModule.DisposeAsync(); return; }
             await dragModule.InvokeVoidAsync("init", previewEl, selfRef);
         }
         catch (JSDisconnectedException) { }
@@ -147,6 +149,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        kapandi = true;
         L.CultureChanged -= Yenile;
         SceneState.PendingChanged -= Yenile;
         OutputState.Changed -= Yenile;

@@ -65,7 +65,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private IJSObjectReference? panModule;
     private DotNetObjectReference<Panel>? selfRef;
     private bool panInited;
-    private bool subscribed;
+    private bool subscribed, kapandi;
 
     /// <summary>
     /// The clock state is split into a base value and a start stamp, where a null stamp means
@@ -654,6 +654,8 @@ public partial class Panel : ComponentBase, IAsyncDisposable
                 // runs first creates it.
                 selfRef ??= DotNetObjectReference.Create(this);
                 keysModule ??= await JS.InvokeAsync<IJSObjectReference>("import", "/panel-keys.js");
+                // Disposed while an await was pending: selfRef is gone and DisposeAsync found no module.
+                if (kapandi) { await keysModule.DisposeAsync(); return; }
                 await keysModule.InvokeVoidAsync("init", selfRef);
             }
             catch (JSDisconnectedException) { }
@@ -668,6 +670,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
             {
                 selfRef ??= DotNetObjectReference.Create(this);
                 panModule ??= await JS.InvokeAsync<IJSObjectReference>("import", "/content-pan.js");
+                if (kapandi) { await panModule.DisposeAsync(); return; }
                 await panModule.InvokeVoidAsync("init", panEl, panImg, selfRef,
                     regionW, regionH, contentOffsetX, contentOffsetY, contentZoomPct);
             }
@@ -855,7 +858,10 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     /// <summary>
     /// Minutes are not capped, so 6300 s shows "105:00".
     /// </summary>
-    private string ClockText => $"{ClockNowSec / 60:00}:{ClockNowSec % 60:00}";
+    private string ClockText
+    {
+        get { var sn = ClockNowSec; return $"{sn / 60:00}:{sn % 60:00}"; }
+    }
 
     private async Task ClockStart()
     {
@@ -1373,9 +1379,12 @@ public partial class Panel : ComponentBase, IAsyncDisposable
             return;
         }
         await using var stream = file.OpenReadStream(5 * 1024 * 1024);
-        // The previous image file is deleted so only the current one is kept on disk.
-        if (!string.IsNullOrEmpty(cfg.BantImagePath)) Media.Delete(cfg.BantImagePath);
-        cfg.BantImagePath = await Media.SaveAsync(stream, file.Name);
+        // The previous image file is deleted once the new one is saved, so only the current one
+        // is kept on disk and a failed save keeps the old one.
+        var eskiBant = cfg.BantImagePath;
+        try { cfg.BantImagePath = await Media.SaveAsync(stream, file.Name); }
+        catch (Exception ex) { bantImageError = L.T("takim.yukleme_hata", ex.Message); return; }
+        if (!string.IsNullOrEmpty(eskiBant)) Media.Delete(eskiBant);
         await SaveSceneConfig();
         await UpdateBantIfOnAir();
     }
@@ -1616,6 +1625,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private void DilDegisti() => InvokeAsync(StateHasChanged);
     public async ValueTask DisposeAsync()
     {
+        kapandi = true;
         L.CultureChanged -= DilDegisti;
         // Cancelling ends TickLoop's wait with OperationCanceledException, which the loop catches.
         tickCts?.Cancel(); tickCts?.Dispose();
@@ -1831,8 +1841,10 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         // 1024 × 1024 = 15,728,640 bytes.
         if (f.Size > 15 * 1024 * 1024) { contentError = L.T("yayin.dosya_buyuk_15"); return; }
         await using var s = f.OpenReadStream(maxAllowedSize: 15 * 1024 * 1024);
-        if (!string.IsNullOrEmpty(contentImage)) Media.Delete(contentImage);
-        contentImage = await Media.SaveAsync(s, f.Name);
+        var eskiGorsel = contentImage;
+        try { contentImage = await Media.SaveAsync(s, f.Name); }
+        catch (Exception ex) { contentError = L.T("takim.yukleme_hata", ex.Message); return; }
+        if (!string.IsNullOrEmpty(eskiGorsel)) Media.Delete(eskiGorsel);
         // The aligner is marked for a fresh setup before ResetPan, so the new image starts at 100%
         // zoom with zero offsets.
         panInited = false; // yeni görsel → hizalayıcı başa kurulsun
@@ -2032,11 +2044,14 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         // The token is created here, so DisposeAsync can stop only a loop that has already
         // started.
         tickCts = new();
+        // The token is read once, so a wait after DisposeAsync sees it cancelled rather than a
+        // disposed source.
+        var token = tickCts.Token;
         using var timer = new PeriodicTimer(TimeSpan.FromSeconds(1));
         try
         {
             int sonDk = -1;
-            while (await timer.WaitForNextTickAsync(tickCts.Token))
+            while (await timer.WaitForNextTickAsync(token))
             {
                 var dk = DateTime.Now.Minute;
                 // Redraws every second while the clock runs, otherwise only when the local minute

@@ -1499,6 +1499,7 @@ public class Teams : ComponentBase, IDisposable
             hedef.Color2 = taslak.Color2;
             hedef.LogoPath = taslak.LogoPath;
             await db.SaveChangesAsync();   // yeni takıma Id üretilsin (oyuncular ona bağlanacak)
+            taslak.Id = hedef.Id;   // kadro kaydı düşerse yeniden kaydetme aynı takımı günceller
 
             // Kadro: adı boş satırlar atlanır, listeden çıkarılan oyuncular silinir,
             // kalanlar sırayla güncellenir ya da eklenir.
@@ -1533,7 +1534,7 @@ public class Teams : ComponentBase, IDisposable
 
             // The team row was already committed by the first SaveChangesAsync. If this second
             // save throws, the team's name, colours and logo stay saved, and the error is shown in
-            // the modal while it stays open.
+            // the modal while it stays open; the draft holds the team's id, so saving again updates it.
             await db.SaveChangesAsync();
 
             // Eski logo artık yoksa (kaldırıldı / değiştirildi) sil; yüklenen ama vazgeçilen yeni dosyaları sil.
@@ -1646,6 +1647,7 @@ public class Teams : ComponentBase, IDisposable
         importBusy = true;
         importError = null;
         importInfo = null;
+        var yazilanArmalar = new List<string>();
         try
         {
             await using var db = await DbFactory.CreateDbContextAsync();
@@ -1679,6 +1681,7 @@ public class Teams : ComponentBase, IDisposable
                         // batch before anything is saved.
                         var ext = Path.GetExtension(new Uri(r.Team.BadgeUrl).AbsolutePath);   // .png/.jpg — orijinalinden
                         team.LogoPath = await Media.SaveAsync(ms, "badge" + (string.IsNullOrEmpty(ext) ? ".png" : ext));
+                        yazilanArmalar.Add(team.LogoPath);
                         logos++;
                     }
                 }
@@ -1696,6 +1699,8 @@ public class Teams : ComponentBase, IDisposable
         }
         catch (Exception ex)
         {
+            // Nothing was saved, so the badge files written for this batch go too.
+            foreach (var y in yazilanArmalar) Media.Delete(y);
             importError = L.T("takim.ekleme_hata", ex.Message);
         }
         finally { importBusy = false; }

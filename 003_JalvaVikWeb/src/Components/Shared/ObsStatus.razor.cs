@@ -457,6 +457,9 @@ public class MixerStatus : ComponentBase, System.IDisposable
         // Created before the first await, so it exists by the time OnAfterRenderAsync returns and
         // Dispose can cancel it.
         hbCts = new CancellationTokenSource();
+        // Read once: a ping still in flight at Dispose then meets a cancelled token, not a
+        // disposed source.
+        var token = hbCts.Token;
         using var timer = new PeriodicTimer(TimeSpan.FromSeconds(5));
         try
         {
@@ -464,7 +467,7 @@ public class MixerStatus : ComponentBase, System.IDisposable
             await Tick();
             // Cancelling hbCts makes WaitForNextTickAsync throw OperationCanceledException, which
             // ends the loop quietly.
-            while (await timer.WaitForNextTickAsync(hbCts.Token))
+            while (await timer.WaitForNextTickAsync(token))
                 await Tick();
         }
         catch (OperationCanceledException) { }
@@ -473,8 +476,9 @@ public class MixerStatus : ComponentBase, System.IDisposable
     private async Task Tick()
     {
         var now = await Mixer.PingAsync(Settings);
-        // Re-render and notify the parent only when the state flips, not on every 5-second ping.
-        if (now == connected) return;
+        // Re-render and notify the parent only when the state flips, not on every 5-second ping,
+        // and not once the component is disposed.
+        if (now == connected || hbCts?.IsCancellationRequested == true) return;
         connected = now;
         // Dispatch onto the renderer's context so the render and the parent callback run there
         // whichever thread the ping finished on.

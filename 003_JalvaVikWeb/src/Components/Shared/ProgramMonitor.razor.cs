@@ -19,6 +19,7 @@ public class ProgramMonitor : ComponentBase, IAsyncDisposable
 
     private ElementReference monEl;
     private IJSObjectReference? mod;
+    private bool kapandi;
 
     [Parameter]
     public string? Title { get; set; }
@@ -67,6 +68,8 @@ public class ProgramMonitor : ComponentBase, IAsyncDisposable
         {
             // A disconnected circuit is ignored, and mod stays null if the import itself failed.
             mod = await JS.InvokeAsync<IJSObjectReference>("import", "/monitor.js");
+            // Disposed while the import was pending: DisposeAsync found no module, so release it here.
+            if (kapandi) { await mod.DisposeAsync(); return; }
             await mod.InvokeVoidAsync("observe", monEl);
         }
         catch (JSDisconnectedException)
@@ -77,7 +80,9 @@ public class ProgramMonitor : ComponentBase, IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         L.CultureChanged -= DilDegisti;
-        // mod is null when disposal comes before the import finished.
+        kapandi = true;
+        // mod is null when disposal comes before the import finished; OnAfterRenderAsync then
+        // disposes it.
         if (mod is not null)
         {
             try

@@ -7,7 +7,7 @@ public class Poll
     public string Question { get; set; } = "";
 
     /// <summary>
-    /// Fixed four answer slots; an empty string presumably leaves a slot unused.
+    /// Fixed four answer slots; a blank slot is left out of the poll.
     /// </summary>
     public string Opt1 { get; set; } = "";
 

@@ -1,8 +1,3 @@
-using System.Text.Json;
-using System.Text.Json.Nodes;
-using JalvaVik.Domain;
-using JalvaVik.Infrastructure.Data;
-
 namespace JalvaVik.Infrastructure.Services;
 
 /// <summary>

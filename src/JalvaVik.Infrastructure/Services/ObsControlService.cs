@@ -156,8 +156,6 @@ public sealed class ObsControlService : IAsyncDisposable
             var ourSources = plan.SelectMany(p => p.Windows).Select(SourceName)
                 .Append(MainSourceName).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
-            // OBS son sahnenin silinmesine izin vermez: silinecek sahneler dışında sahne yoksa önce
-            // benzersiz adlı geçici bir sahne kurulur.
             string? temp = null;
             // OBS refuses to remove its last scene. When every existing scene is about to be
             // removed, or none exist, a temporary scene is created first and removed at the end.
@@ -211,7 +209,7 @@ public sealed class ObsControlService : IAsyncDisposable
                     {
                         // Kinds that cannot be created fall back to the "dshow" key so every
                         // planned window still gets an input.
-                        var kind = ObsSourceKinds.Creates(w.ObsSourceKind) ? w.ObsSourceKind! : "dshow";
+                        var kind = ObsSourceKinds.Creates(w.ObsSourceKind) ? w.ObsSourceKind : ObsSourceKinds.DefaultForSetup;
                         var (set, data) = InputDef(w, kind);
                         id = await CreateInputAsync(p.SceneName, name, set, data, ct);
                         if (id >= 0) { created.Add(name); sourceCount++; }
@@ -312,7 +310,7 @@ public sealed class ObsControlService : IAsyncDisposable
                 }
                 else
                 {
-                    var kindKey = ObsSourceKinds.Creates(w.ObsSourceKind) ? w.ObsSourceKind! : "dshow";
+                    var kindKey = ObsSourceKinds.Creates(w.ObsSourceKind) ? w.ObsSourceKind : ObsSourceKinds.DefaultForSetup;
                     var (set, data) = InputDef(w, kindKey);
                     itemId = await CreateInputAsync(scene, name, set, data, ct);
                     if (itemId >= 0)
@@ -603,7 +601,7 @@ public sealed class ObsControlService : IAsyncDisposable
             bool isBrowser = it.TryGetProperty("inputKind", out var kind) && kind.GetString() == "browser_source";
             // Browser sources showing the output page stay on even when unnamed in the list, as
             // they carry the overlay.
-            if (isBrowser && await IsOutputBrowserAsync(name!, ct)) continue; // çıktı tarayıcısı kapatılmaz
+            if (isBrowser && await IsOutputBrowserAsync(name, ct)) continue; // çıktı tarayıcısı kapatılmaz
             await SetEnabledAsync(scene, itemId, false, ct);
         }
     }

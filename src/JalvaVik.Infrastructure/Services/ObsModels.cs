@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using JalvaVik.Domain;
 
 namespace JalvaVik.Infrastructure.Services;

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -232,8 +231,6 @@ public class TheSportsDbClient
         HttpRequestException => "Bağlantı hatası — internet erişimi yok veya servis yanıt vermiyor.",
         _ => "Veri çekilemedi: " + ex.Message
     };
-
-    private static readonly JsonSerializerOptions JsonOpts = new() { PropertyNameCaseInsensitive = true };
 }
 
 internal static class JsonElementExtensions

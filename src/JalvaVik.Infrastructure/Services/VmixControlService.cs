@@ -266,8 +266,8 @@ public sealed class VmixControlService : IDisposable
         foreach (var inp in Inputs(root))
         {
             // Inputs without an integer number can't be addressed and are dropped.
-            if (!int.TryParse((string?)inp.Attribute("number"), System.Globalization.NumberStyles.Integer,
-                System.Globalization.CultureInfo.InvariantCulture, out var num)) continue;
+            if (!int.TryParse((string?)inp.Attribute("number"), NumberStyles.Integer,
+                CultureInfo.InvariantCulture, out var num)) continue;
             foreach (var attrName in new[] { "title", "shortTitle", "key", "number" })
             {
                 var a = (string?)inp.Attribute(attrName);

@@ -7,7 +7,7 @@ namespace JalvaVik.Infrastructure.Services;
 /// Grafik TEMPLATE zip'lerini yönetir — tasarımcı, ffmpeg mantığı yapmadan
 /// HTML/CSS yükler; uygulama maç verisini içeri basar.
 ///
-/// Yerleşim: AppData/templates/&lt;kind&gt;/{template.html, template.css, ...}
+/// Yerleşim: medya klasörünün yanında templates/&lt;kind&gt;/{template.html, template.css, ...}
 /// Zip kökünde olmalı (alt klasörlerdeki dosyalar köke düzleştirilir).
 /// </summary>
 public class TemplateService

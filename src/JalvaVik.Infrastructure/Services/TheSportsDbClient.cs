@@ -152,8 +152,8 @@ public class TheSportsDbClient
     private static string? PosShort(string? pos)
     {
         var p = (pos ?? "").ToLowerInvariant();
-        // Checks run in this order, so "Defensive Midfield" matches "defend" and becomes D, and
-        // "Left Back" becomes D; anything unmatched, including null, gives an empty string.
+        // Checks run in this order, so "Left Back" becomes D and "Defensive Midfield", which does
+        // not contain "defend", becomes O; anything unmatched, including null, gives an empty string.
         if (p.Contains("goalkeeper") || p.Contains("keeper")) return "K";
         if (p.Contains("defend") || p.Contains("back")) return "D";
         if (p.Contains("midfield")) return "O";

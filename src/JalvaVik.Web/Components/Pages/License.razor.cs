@@ -9,7 +9,7 @@ using JalvaVik.Web.Services;
 namespace JalvaVik.Web.Components.Pages
 {
     [Microsoft.AspNetCore.Components.Route("/lisans")]
-    [License.ServerRenderMode]
+    [License.InteractiveServerRenderMode]
     public class License : ComponentBase, IDisposable
     {
         [Inject] private ILocalization L { get; set; } = default!;
@@ -515,7 +515,7 @@ namespace JalvaVik.Web.Components.Pages
             }
         }
 
-        private sealed class ServerRenderModeAttribute : RenderModeAttribute
+        private sealed class InteractiveServerRenderModeAttribute : RenderModeAttribute
         {
             public override IComponentRenderMode Mode => RenderMode.InteractiveServer;
         }

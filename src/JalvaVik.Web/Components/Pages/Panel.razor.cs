@@ -139,9 +139,6 @@ public partial class Panel : ComponentBase, IAsyncDisposable
 
     private bool ClockRunning => clockRunningSince != null;
 
-    /// <summary>The KadroCift side payload.</summary>
-    private object? afj(int teamId) => TeamInfo(teamId);
-
     private string OlayEtiket(SporOlayDef o) => L.TOr("olay." + o.Etiket, o.Etiket);
 
     private bool AirFor(YObj o) => o switch
@@ -523,8 +520,8 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private object Lineup2Data() => new
     {
         title = L.T("yayin.ilk11ler"),
-        home = afj(homeTeamId),
-        away = afj(awayTeamId),
+        home = TeamInfo(homeTeamId),
+        away = TeamInfo(awayTeamId),
     };
 
     private async Task TakeLineup2()

@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 namespace JalvaVik.Web.Components.Pages;
 
 [Route("/takimlar")]
-[Teams.ServerRenderModeAttribute]
+[Teams.InteractiveServerRenderMode]
 public class Teams : ComponentBase, IDisposable
 {
     /// <summary>
@@ -66,7 +66,7 @@ public class Teams : ComponentBase, IDisposable
         public bool Ilk { get; set; }
     }
 
-    private sealed class ServerRenderModeAttribute : RenderModeAttribute
+    private sealed class InteractiveServerRenderModeAttribute : RenderModeAttribute
     {
         public override IComponentRenderMode Mode => RenderMode.InteractiveServer;
     }

@@ -11,7 +11,7 @@ namespace JalvaVik.Web.Components.Pages;
 /// Her veritabanı çağrısı kendi bağlamını açıyor.
 /// </summary>
 [Route("/tema")]
-[ThemeSetup.InteractiveServerMode]
+[ThemeSetup.InteractiveServerRenderMode]
 public class ThemeSetup : ComponentBase, IDisposable
 {
     [Inject] private Services.ILocalization L { get; set; } = default!;
@@ -554,7 +554,7 @@ public class ThemeSetup : ComponentBase, IDisposable
     /// This private attribute, applied to this class, makes the component run in interactive server
     /// mode.
     /// </summary>
-    private sealed class InteractiveServerModeAttribute : RenderModeAttribute
+    private sealed class InteractiveServerRenderModeAttribute : RenderModeAttribute
     {
         public override IComponentRenderMode Mode => RenderMode.InteractiveServer;
     }

@@ -962,12 +962,12 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
     private void RenderTopBar(RenderTreeBuilder b)
     {
         b.OpenElement(7, "div");
-        b.AddAttribute(8, "style", "flex:none;display:flex;align-items:center;gap:12px;row-gap:6px;flex-wrap:wrap;padding:9px 18px;background:#0c0f16;border-bottom:1px solid #1a2030;color:#e9ecf5;font-family:'Saira',system-ui,-apple-system,'Segoe UI',Arial,sans-serif;font-size:14px");
+        b.AddAttribute(8, "style", ConsoleChrome.Bar);
         // BrandHtml and NavHtml return markup strings that are inserted without escaping.
         b.AddContent(9, new MarkupString(ConsoleChrome.BrandHtml("/yayin")));
 
         b.OpenElement(11, "div");
-        b.AddAttribute(12, "style", "display:flex;align-items:center;gap:2px;font-size:12.5px;font-weight:600;flex-wrap:wrap;min-width:0");
+        b.AddAttribute(12, "style", ConsoleChrome.NavWrap);
         b.AddContent(13, new MarkupString(ConsoleChrome.NavHtml("hazirlik", L)));
         b.CloseElement();
 
@@ -1231,7 +1231,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         b.AddContent(226, L.T("hazirlik.sahne_sil"));
         b.CloseElement();
         b.CloseElement();
-        RenderHtml(b, 228, "span", "font-size:11px;color:#7d879e;line-height:1.5", L.T("hazirlik.kisa_ad_metin"));
+        RenderHtml(b, 228, "span", HintStyle, L.T("hazirlik.kisa_ad_metin"));
         b.CloseElement();
 
         b.OpenElement(231, "div");
@@ -1283,7 +1283,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
             b.CloseElement();
             RenderButton(b, 434, MixerFetchSources, BtnGhost, L.T("hazirlik.kaynak_yenile"));
             b.CloseElement();
-            RenderHtml(b, 439, "span", "font-size:11px;color:#7d879e;line-height:1.5", L.T("hazirlik.obs_kur_metin", System.Net.WebUtility.HtmlEncode(currentScene?.Name ?? "")));
+            RenderHtml(b, 439, "span", HintStyle, L.T("hazirlik.obs_kur_metin", System.Net.WebUtility.HtmlEncode(currentScene?.Name ?? "")));
             // obsSceneOk chooses green or red. The message appears only after a setup attempt has
             // set it.
             if (obsSceneMsg != null)
@@ -2071,7 +2071,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         RenderHtml(b, 1287, "p", IntroTextStyle, L.T("hazirlik.katman_metin"));
 
         b.OpenElement(1291, "div");
-        b.AddAttribute(1292, "style", "display:flex;flex-direction:column;gap:5px");
+        b.AddAttribute(1292, "style", FieldColumnStyle);
         // Rows are listed top-down, while the indices come from layerOrder.
         foreach (var key in LayerTopDown)
         {

@@ -1182,7 +1182,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
                 // "dshow". The rows are untracked copies, so this stays in memory until
                 // ObsSetupRun writes it back.
                 if (!ObsSourceKinds.Creates(w.ObsSourceKind))
-                    w.ObsSourceKind = "dshow";
+                    w.ObsSourceKind = ObsSourceKinds.DefaultForSetup;
             }
             plans.Add(new ObsScenePlan(s.Name.Trim(), wins));
         }
@@ -1785,7 +1785,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         // A null side falls back to cardSide and a null player to cardPlayer. Any type other than
         // "red" (case-insensitive) is labelled as a yellow card.
         var (tn, tc) = EventTeam(side ?? cardSide);
-        await Broadcaster.TakeTransient(new GraphicCommand("event", "Card", new
+        await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "Card", new
         {
             type,
             label = string.Equals(type, "red", StringComparison.OrdinalIgnoreCase) ? "KIRMIZI KART" : "SARI KART",
@@ -1796,7 +1796,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private async Task TakeSub()
     {
         var (tn, tc) = EventTeam(subSide);
-        await Broadcaster.TakeTransient(new GraphicCommand("event", "Substitution", new
+        await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "Substitution", new
         {
             game = L.T("yayin.degisiklik"), playerIn = subIn, playerOut = subOut,
             numberIn = subNumberIn, numberOut = subNumberOut, teamName = tn, teamColor = tc,
@@ -1806,7 +1806,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private async Task TakeBumper()
     {
         // Bumper duration is clamped to 1..15 seconds.
-        await Broadcaster.TakeTransient(new GraphicCommand("event", "Bumper", new
+        await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "Bumper", new
         {
             logoPath = cfg.LogoPath, titleText = bumperTitle, subtitleText = bumperSubtitle,
             durationMs = Math.Clamp(bumperSec, 1, 15) * 1000
@@ -1815,7 +1815,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private async Task TakeInfo(string text)
     {
         if (string.IsNullOrWhiteSpace(text)) return;
-        await Broadcaster.TakeTransient(new GraphicCommand("event", "Info", new
+        await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "Info", new
         {
             title = text, subtitle = infoSubtitle, teamColor = "#2563eb", durationMs = EventDurMs()
         }, true));
@@ -1824,7 +1824,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     /// Cards, substitutions, bumpers, info and goals all share the "event" id, so this one call
     /// clears whichever of them is showing.
     /// </summary>
-    private Task ClearEvents() => Broadcaster.ClearTransient("event");
+    private Task ClearEvents() => Broadcaster.ClearTransient(EventInst);
     /// <summary>
     /// The zoom percent becomes a factor (150 → 1.5). A missing image is sent as an empty string.
     /// </summary>
@@ -1931,7 +1931,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         if (side == 0) homeScore++; else awayScore++;
         await Persist(); await PushIfOnAir();
         var (gtn, gtc) = EventTeam(side);
-        await Broadcaster.TakeTransient(new GraphicCommand("event", "Gol", new
+        await Broadcaster.TakeTransient(new GraphicCommand(EventInst, "Gol", new
         {
             game = sport == Sport.Futbol ? "GOL!" : "SAYI!",
             headline = "", player = "", teamName = gtn, teamColor = gtc,
@@ -2189,8 +2189,8 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     // harfler bittikten sonraki grafikler tuşsuz kalır.
     static readonly Dictionary<YObj, string> NesneTuslari = SceneObjectCatalog.All
         .Where(o => !Anlik(Enum.Parse<YObj>(o.Key)))
-        .Select((o, i) => (o: Enum.Parse<YObj>(o.Key), tus: i < "QWRTYUOPADFGHJLZXCVBNM".Length
-                               ? "QWRTYUOPADFGHJLZXCVBNM"[i].ToString() : null))
+        .Select((o, i) => (o: Enum.Parse<YObj>(o.Key), tus: i < NesneTusHavuzu.Length
+                               ? NesneTusHavuzu[i].ToString() : null))
         .Where(x => x.tus != null)          // harfler bitince tuş yok
         .ToDictionary(x => x.o, x => x.tus!);
 

@@ -351,11 +351,11 @@ public class ObsBindPrompt : ComponentBase, IDisposable
     /// <summary>Açılırken pencerenin mevcut türünü listede denk tut; hiç
     /// seçilmediyse varsayılan.</summary>
     private string KindOf(LayoutWindow w) =>
-        ObsSourceKinds.Creates(w.ObsSourceKind) ? w.ObsSourceKind! : "dshow";
+        ObsSourceKinds.Creates(w.ObsSourceKind) ? w.ObsSourceKind : ObsSourceKinds.DefaultForSetup;
 
     private void SetKind(LayoutWindow w, string? kind)
     {
-        w.ObsSourceKind = string.IsNullOrWhiteSpace(kind) ? "dshow" : kind;
+        w.ObsSourceKind = string.IsNullOrWhiteSpace(kind) ? ObsSourceKinds.DefaultForSetup : kind;
     }
 
     private Task BindOnly() => RunAsync(createMissing: false);

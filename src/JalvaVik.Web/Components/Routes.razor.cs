@@ -1,29 +1,32 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
+using JalvaVik.Web.Components.Layout;
 
 namespace JalvaVik.Web.Components;
 
 public class Routes : ComponentBase
 {
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Only routes declared in the assembly containing Program are found.
-        __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Routing.Router>(0);
-        __builder.AddComponentParameter(1, "AppAssembly", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Reflection.Assembly>(typeof(Program).Assembly));
-        __builder.AddAttribute(2, "Found", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.RouteData>)((routeData) => (__builder2) => {
-            __builder2.OpenComponent<global::Microsoft.AspNetCore.Components.RouteView>(3);
-            __builder2.AddComponentParameter(4, "RouteData", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RouteData>(routeData));
+        builder.OpenComponent<Router>(0);
+        builder.AddComponentParameter(1, "AppAssembly", typeof(Program).Assembly);
+        builder.AddAttribute(2, "Found", (RenderFragment<Microsoft.AspNetCore.Components.RouteData>)(routeData => routeBuilder => {
+            routeBuilder.OpenComponent<RouteView>(3);
+            routeBuilder.AddComponentParameter(4, "RouteData", routeData);
             // Pages that declare no layout of their own are wrapped in MainLayout.
-            __builder2.AddComponentParameter(5, "DefaultLayout", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Type>(typeof(global::JalvaVik.Web.Components.Layout.MainLayout)));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(6, "\n        ");
-            __builder2.OpenComponent<global::Microsoft.AspNetCore.Components.Routing.FocusOnNavigate>(7);
-            __builder2.AddComponentParameter(8, "RouteData", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.RouteData>(routeData));
+            routeBuilder.AddComponentParameter(5, "DefaultLayout", typeof(MainLayout));
+            routeBuilder.CloseComponent();
+            routeBuilder.AddMarkupContent(6, "\n        ");
+            routeBuilder.OpenComponent<FocusOnNavigate>(7);
+            routeBuilder.AddComponentParameter(8, "RouteData", routeData);
             // After each navigation, focus moves to the first h1 so screen readers announce the
             // new page.
-            __builder2.AddComponentParameter(9, "Selector", (object)"h1");
-            __builder2.CloseComponent();
+            routeBuilder.AddComponentParameter(9, "Selector", "h1");
+            routeBuilder.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

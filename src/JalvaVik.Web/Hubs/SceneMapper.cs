@@ -2,7 +2,6 @@ using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Services;
 using System.Globalization;
-using System.Linq;
 
 namespace JalvaVik.Web.Hubs;
 
@@ -147,9 +146,9 @@ public static class SceneMapper
             ? null
             : new
             {
-                color = string.IsNullOrWhiteSpace(s.BackgroundColor) ? (string?)null : s.BackgroundColor,
+                color = string.IsNullOrWhiteSpace(s.BackgroundColor) ? null : s.BackgroundColor,
                 image = s.BackgroundImagePath,
-                animation = string.IsNullOrWhiteSpace(s.BackgroundAnimation) ? (string?)null : s.BackgroundAnimation,
+                animation = string.IsNullOrWhiteSpace(s.BackgroundAnimation) ? null : s.BackgroundAnimation,
             };
 
     /// <summary>Tema yayını: renkler + yazı ailesi + animasyon stili.

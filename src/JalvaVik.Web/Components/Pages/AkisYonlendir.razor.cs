@@ -5,10 +5,7 @@ namespace JalvaVik.Web.Components.Pages;
 [Route("/akis")]
 public class AkisYonlendir : ComponentBase
 {
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
-    {
-    }
-    [global::Microsoft.AspNetCore.Components.InjectAttribute] private NavigationManager Nav { get; set; } = default!;
+    [Inject] private NavigationManager Nav { get; set; } = default!;
     /// <summary>
     /// replace keeps /akis out of history so Back skips it, and no full reload happens.
     /// </summary>

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
-using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Services;

@@ -1523,7 +1523,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         // CreateBinder parses the change event, and SetUpdatesAttributeName tells the renderer
         // which attribute the browser changes.
         b.AddAttribute(549, "checked", BindConverter.FormatValue(cfg.LogoActive));
-        b.AddAttribute(550, "onchange", EventCallback.Factory.CreateBinder(this, (Func<bool, Task>)SetLogoActive, cfg.LogoActive));
+        b.AddAttribute(550, "onchange", EventCallback.Factory.CreateBinder(this, SetLogoActive, cfg.LogoActive));
         b.SetUpdatesAttributeName("checked");
         b.CloseElement();
         b.AddContent(551, " ");
@@ -1558,7 +1558,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         b.AddAttribute(599, "min", "20");
         b.AddAttribute(600, "max", "200");
         b.AddAttribute(601, "value", BindConverter.FormatValue(cfg.TickerSpeed));
-        b.AddAttribute(602, "onchange", EventCallback.Factory.CreateBinder(this, (Func<int, Task>)SetTickerSpeed, cfg.TickerSpeed));
+        b.AddAttribute(602, "onchange", EventCallback.Factory.CreateBinder(this, SetTickerSpeed, cfg.TickerSpeed));
         b.SetUpdatesAttributeName("value");
         b.CloseElement();
         b.CloseElement();
@@ -1691,7 +1691,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         b.OpenElement(776, "input");
         b.AddAttribute(777, "type", "checkbox");
         b.AddAttribute(778, "checked", BindConverter.FormatValue(regionVisiblePreview));
-        b.AddAttribute(779, "onchange", EventCallback.Factory.CreateBinder(this, (Action<bool>)SetRegionPreview, regionVisiblePreview));
+        b.AddAttribute(779, "onchange", EventCallback.Factory.CreateBinder(this, SetRegionPreview, regionVisiblePreview));
         b.SetUpdatesAttributeName("checked");
         b.CloseElement();
         b.AddContent(780, " ");
@@ -1857,7 +1857,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
             b.AddAttribute(1020, "type", "checkbox");
             b.AddAttribute(1021, "style", "margin-top:2px");
             b.AddAttribute(1022, "checked", BindConverter.FormatValue(cfg.ObsHideUnassigned));
-            b.AddAttribute(1023, "onchange", EventCallback.Factory.CreateBinder(this, (Func<bool, Task>)SetObsHideUnassigned, cfg.ObsHideUnassigned));
+            b.AddAttribute(1023, "onchange", EventCallback.Factory.CreateBinder(this, SetObsHideUnassigned, cfg.ObsHideUnassigned));
             b.SetUpdatesAttributeName("checked");
             b.CloseElement();
             b.OpenElement(1025, "span");

@@ -3,19 +3,19 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using global::JalvaVik.Infrastructure.Services;
+using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Services;
 
 namespace JalvaVik.Web.Components.Pages
 {
-    [Microsoft.AspNetCore.Components.Route("/lisans")]
+    [Route("/lisans")]
     [License.InteractiveServerRenderMode]
     public class License : ComponentBase, IDisposable
     {
         [Inject] private ILocalization L { get; set; } = default!;
         [Inject] private IJSRuntime JS { get; set; } = default!;
 
-        [global::Microsoft.AspNetCore.Components.Inject] private LicenseService Lisans { get; set; } = default!;
+        [Inject] private LicenseService Lisans { get; set; } = default!;
 
         /// <summary>
         /// Assigned in OnInitializedAsync and replaced with the status returned by each activate,

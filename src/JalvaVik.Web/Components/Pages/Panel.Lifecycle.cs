@@ -1,7 +1,5 @@
-using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using JalvaVik.Domain;
-using JalvaVik.Infrastructure.Data;
 using JalvaVik.Web.Hubs;
 using JalvaVik.Web.Services;
 

@@ -7,7 +7,6 @@ using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Components.Layout;
 using JalvaVik.Web.Components.Shared;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -15,7 +14,6 @@ using System.Threading.Tasks;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Web.Hubs;
 using static JalvaVik.Web.Services.RundownData;
-using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components.Forms;
 
 namespace JalvaVik.Web.Components.Pages;
@@ -1646,8 +1644,8 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         }
         selfRef?.Dispose();
     }
-    [Microsoft.AspNetCore.Components.Inject] private ILocalization L { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private Microsoft.AspNetCore.Components.NavigationManager Nav { get; set; } = default!;
+    [Inject] private ILocalization L { get; set; } = default!;
+    [Inject] private NavigationManager Nav { get; set; } = default!;
     /// <summary>
     /// True only when there are no object shortcuts and every enabled quick item would show
     /// nothing. For example, Skor being enabled while the match desk is hidden still counts as
@@ -1869,14 +1867,14 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     {
         return !contentOnAir ? Task.CompletedTask : Broadcaster.SetContent(ContentData());
     }
-    [Microsoft.AspNetCore.Components.Inject] private Microsoft.EntityFrameworkCore.IDbContextFactory<JalvaVikDbContext> DbFactory { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private BroadcastProfileService Profiles { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private MixerControlService Mixer { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private MediaStorageService Media { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private SceneStateService SceneState { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private OutputStateService OutputState { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private GraphicsBroadcaster Broadcaster { get; set; } = default!;
-    [Microsoft.AspNetCore.Components.Inject] private IJSRuntime JS { get; set; } = default!;
+    [Inject] private IDbContextFactory<JalvaVikDbContext> DbFactory { get; set; } = default!;
+    [Inject] private BroadcastProfileService Profiles { get; set; } = default!;
+    [Inject] private MixerControlService Mixer { get; set; } = default!;
+    [Inject] private MediaStorageService Media { get; set; } = default!;
+    [Inject] private SceneStateService SceneState { get; set; } = default!;
+    [Inject] private OutputStateService OutputState { get; set; } = default!;
+    [Inject] private GraphicsBroadcaster Broadcaster { get; set; } = default!;
+    [Inject] private IJSRuntime JS { get; set; } = default!;
     private async Task Persist()
     {
         await using var db = await DbFactory.CreateDbContextAsync();

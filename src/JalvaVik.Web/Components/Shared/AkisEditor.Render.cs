@@ -2,7 +2,6 @@ using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using JalvaVik.Domain;
 using JalvaVik.Web.Services;
 
 namespace JalvaVik.Web.Components.Shared;

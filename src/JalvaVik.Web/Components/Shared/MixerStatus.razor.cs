@@ -7,10 +7,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
-using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
-using JalvaVik.Web.Services;
 using static JalvaVik.Web.ConsoleChrome;
 
 /// <summary>

@@ -91,7 +91,7 @@ public class SceneStateService
     private object? _templates;
     public void SetTemplates(object? templates) { lock (_lock) _templates = templates; }
 
-    /// <summary>Genel çoklu-kutucuk yerleşimini tutar.</summary>
+    /// <summary>Katman sırasını ve nesnelerin animasyonlarını tutar.</summary>
     public void SetLayers(object? layers) { lock (_lock) _layers = layers; }
 
     /// <summary>Yeni bağlanan bir ön yüzün hatta olan her grafiği bir sonraki güncellemeyi
@@ -114,7 +114,7 @@ public class SceneStateService
         object? Background,                                // Arka Plan'ın canlı durumu
         object? Kulak, object? Clock,
         object? Templates,
-        object? Layers = null)                             // (bkz. SetLayers) genel çoklu-kutucuk yerleşimi
+        object? Layers = null)                             // (bkz. SetLayers) katman sırası ve animasyonlar
     {
         public GraphicCommand? Scoreboard => ByKind("Scoreboard");
         public GraphicCommand? Lineup => ByKind("Lineup");

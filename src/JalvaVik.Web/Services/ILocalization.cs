@@ -9,7 +9,7 @@ public interface ILocalization
     string Dir { get; }
 
     /// <summary>
-    /// Texts are read at render time, and ProgramMonitor does not subscribe to CultureChanged.
+    /// Texts are read at render time.
     /// </summary>
     string T(string key);
     string T(string key, params object[] args);

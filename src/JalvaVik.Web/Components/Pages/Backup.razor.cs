@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
+using JalvaVik.Web.Hubs;
 using JalvaVik.Web.Services;
 
 namespace JalvaVik.Web.Components.Pages;
@@ -18,7 +19,7 @@ public class Backup : ComponentBase, IDisposable
     [Inject] private IJSRuntime JS { get; set; } = default!;
     [Inject] private IDbContextFactory<JalvaVikDbContext> DbFactory { get; set; } = default!;
     [Inject] private BackupService Yedekleme { get; set; } = default!;
-    [Inject] private JalvaVik.Web.Hubs.GraphicsBroadcaster Broadcaster { get; set; } = default!;
+    [Inject] private GraphicsBroadcaster Broadcaster { get; set; } = default!;
     [Inject] private TemplateService Templates { get; set; } = default!;
 
     private string dbPath = "";

@@ -117,7 +117,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     private const bool Kisayollar = true;
     private bool qaAyar;
 
-    private Microsoft.JSInterop.IJSObjectReference? keysModule;
+    private IJSObjectReference? keysModule;
     private CancellationTokenSource? tickCts;
 
     // ---- nesne eşlemesi ----
@@ -1635,12 +1635,12 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         {
             // varlık kapatma: devre kopmuşsa JS çağrısı atabilir
             try { await keysModule.InvokeVoidAsync("dispose"); await keysModule.DisposeAsync(); }
-            catch (Microsoft.JSInterop.JSDisconnectedException) { }
+            catch (JSDisconnectedException) { }
         }
         if (panModule is not null)
         {
             try { await panModule.InvokeVoidAsync("dispose"); await panModule.DisposeAsync(); }
-            catch (Microsoft.JSInterop.JSDisconnectedException) { }
+            catch (JSDisconnectedException) { }
         }
         selfRef?.Dispose();
     }
@@ -1668,15 +1668,15 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     /// <summary>
     /// Items follow the order of the sponsors list, not the order in which they were selected.
     /// </summary>
-    private List<JalvaVik.Web.Hubs.SceneMapper.ReklamItem> ReklamItems() =>
+    private List<SceneMapper.ReklamItem> ReklamItems() =>
         sponsors.Where(sp => reklamSponsorIds.Contains(sp.Id))
-            .Select(sp => new JalvaVik.Web.Hubs.SceneMapper.ReklamItem(sp.BannerPath, sp.Name, sp.Text))
+            .Select(sp => new SceneMapper.ReklamItem(sp.BannerPath, sp.Name, sp.Text))
             .ToList();
     /// <summary>
     /// Cycle seconds are clamped to 3..120 and sent in milliseconds (2 → 3000, 200 → 120000). Items
     /// are sent only for the band layout.
     /// </summary>
-    private object ReklamData() => JalvaVik.Web.Hubs.SceneMapper.Reklam(
+    private object ReklamData() => SceneMapper.Reklam(
         reklamLayout,
         reklamLabel, reklamTitle, reklamSubtitle, reklamLogo, reklamUntilMs,
         reklamLayout == "bant" ? ReklamItems() : null,
@@ -1727,7 +1727,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         await Broadcaster.ClearPersistent("reklam-1", animateOut: true);
         reklamOnAir = false;
     }
-    private object SiradakiData() => JalvaVik.Web.Hubs.SceneMapper.Siradaki(siradakiText);
+    private object SiradakiData() => SceneMapper.Siradaki(siradakiText);
     private async Task TakeSiradaki()
     {
         if (string.IsNullOrWhiteSpace(siradakiText)) return;
@@ -1750,19 +1750,19 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         // The config is saved before broadcasting, so the stored and on-air states match.
         cfg.KulakActive = true;
         await SaveSceneConfig();
-        await Broadcaster.SetKulak(JalvaVik.Web.Hubs.SceneMapper.Kulak(cfg));
+        await Broadcaster.SetKulak(SceneMapper.Kulak(cfg));
     }
     private async Task HideKulak()
     {
         cfg.KulakActive = false;
         await SaveSceneConfig();
-        await Broadcaster.SetKulak(JalvaVik.Web.Hubs.SceneMapper.Kulak(cfg));
+        await Broadcaster.SetKulak(SceneMapper.Kulak(cfg));
     }
     private async Task OnKulakChanged()
     {
         await SaveSceneConfig();
         // Style or corner changes are always saved but pushed only while the frame is active.
-        if (cfg.KulakActive) await Broadcaster.SetKulak(JalvaVik.Web.Hubs.SceneMapper.Kulak(cfg));
+        if (cfg.KulakActive) await Broadcaster.SetKulak(SceneMapper.Kulak(cfg));
     }
     private async Task SetKulakCorner(string c) { cfg.KulakCorner = c; await OnKulakChanged(); }
     private async Task SetKulakStyle(string s) { cfg.KulakStyle = s; await OnKulakChanged(); }
@@ -1826,7 +1826,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
     /// <summary>
     /// The zoom percent becomes a factor (150 → 1.5). A missing image is sent as an empty string.
     /// </summary>
-    private object ContentData() => JalvaVik.Web.Hubs.SceneMapper.Content(contentImage ?? "", contentOffsetX, contentOffsetY, contentZoomPct / 100.0);
+    private object ContentData() => SceneMapper.Content(contentImage ?? "", contentOffsetX, contentOffsetY, contentZoomPct / 100.0);
     // 09 görsel paneli: yükle (büyük dosya + hata) + fotoğraf editörü (taşı/zoom)
     private async Task OnContentSelected(InputFileChangeEventArgs e)
     {

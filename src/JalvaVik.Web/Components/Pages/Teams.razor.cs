@@ -21,25 +21,25 @@ public class Teams : ComponentBase, IDisposable
     /// The order here sets the order of the filter pills, the import sport options and the modal
     /// sport buttons.
     /// </summary>
-    private static readonly JalvaVik.Domain.Sport[] Branslar =
-        { JalvaVik.Domain.Sport.Futbol, JalvaVik.Domain.Sport.Basketbol, JalvaVik.Domain.Sport.Voleybol };
+    private static readonly Sport[] Branslar =
+        { Sport.Futbol, Sport.Basketbol, Sport.Voleybol };
 
     private int selectedId;
-    private JalvaVik.Domain.Team? secili;
+    private Team? secili;
     /// <summary>
     /// Every sport in Branslar needs an entry here. OpenNew, TaslakOyuncuEkle and BransSec index
     /// this dictionary directly and would throw KeyNotFoundException for a missing sport. The first
     /// code of each list is the default position for new rows.
     /// </summary>
-    private static readonly Dictionary<JalvaVik.Domain.Sport, string[]> Mevkiler = new()
+    private static readonly Dictionary<Sport, string[]> Mevkiler = new()
     {
-        [JalvaVik.Domain.Sport.Futbol]   = ["K", "D", "O", "F"],
-        [JalvaVik.Domain.Sport.Basketbol] = ["PG", "SG", "SF", "PF", "C"],
-        [JalvaVik.Domain.Sport.Voleybol] = ["P", "SM", "OO", "PÇ", "L"],
+        [Sport.Futbol]   = ["K", "D", "O", "F"],
+        [Sport.Basketbol] = ["PG", "SG", "SF", "PF", "C"],
+        [Sport.Voleybol] = ["P", "SM", "OO", "PÇ", "L"],
     };
 
     private bool modalAcik;
-    private JalvaVik.Domain.Team? taslak;
+    private Team? taslak;
     /// <summary>
     /// True once the short code has been typed by hand; while false, name changes regenerate it.
     /// </summary>
@@ -1201,7 +1201,7 @@ public class Teams : ComponentBase, IDisposable
     /// The translation key is "spor." followed by the enum name; without a translation, the enum
     /// name itself is shown.
     /// </summary>
-    private string SporAd(JalvaVik.Domain.Sport s) => L.TOr("spor." + s, s.ToString());
+    private string SporAd(Sport s) => L.TOr("spor." + s, s.ToString());
 
     /// <summary>
     /// Team colours are used only when there is no logo; logos sit on a fixed dark background.
@@ -1216,10 +1216,10 @@ public class Teams : ComponentBase, IDisposable
         string.IsNullOrWhiteSpace(t.ShortName) ? (t.Name.Length > 0 ? t.Name[..1] : "?") : t.ShortName;
 
     /// <summary>Branşa göre ilk kadrodaki oyuncu sayısı.</summary>
-    private static int IlkKadroSiniri(JalvaVik.Domain.Sport s) => s switch
+    private static int IlkKadroSiniri(Sport s) => s switch
     {
-        JalvaVik.Domain.Sport.Basketbol => 5,
-        JalvaVik.Domain.Sport.Voleybol => 6,
+        Sport.Basketbol => 5,
+        Sport.Voleybol => 6,
         _ => 11,
     };
 
@@ -1229,7 +1229,7 @@ public class Teams : ComponentBase, IDisposable
     /// </summary>
     private string MevkiAd(string? kod) => string.IsNullOrWhiteSpace(kod) ? "—" : L.TOr("poz." + kod, kod);
 
-    private static IEnumerable<string> MevkiSecenekleri(JalvaVik.Domain.Sport s, string mevcut)
+    private static IEnumerable<string> MevkiSecenekleri(Sport s, string mevcut)
     {
         // A sport without a list yields no options, so only the placeholder and the current value
         // appear.
@@ -1240,7 +1240,7 @@ public class Teams : ComponentBase, IDisposable
 
     private string? importInfo;
     private string importCountry = "Turkey";
-    private JalvaVik.Domain.Sport importSport = JalvaVik.Domain.Sport.Futbol;
+    private Sport importSport = Sport.Futbol;
     private List<SportsDbLeague> leagues = [];
     private string selectedLeague = "";
     private List<ImportRow> foundTeams = [];
@@ -1250,13 +1250,13 @@ public class Teams : ComponentBase, IDisposable
     private bool importBusy;
     private string? importError;
 
-    private static readonly Dictionary<JalvaVik.Domain.Sport, string[]> CuratedLeagues = new()
+    private static readonly Dictionary<Sport, string[]> CuratedLeagues = new()
     {
-        [JalvaVik.Domain.Sport.Futbol] = [
+        [Sport.Futbol] = [
             "Turkish Super Lig", "English Premier League", "Spanish La Liga",
             "Italian Serie A", "German Bundesliga", "French Ligue 1"],
-        [JalvaVik.Domain.Sport.Basketbol] = ["NBA", "Turkish Basketbol Super Ligi", "Spanish Liga ACB"],
-        [JalvaVik.Domain.Sport.Voleybol] = ["Turkish Volleyball League"],
+        [Sport.Basketbol] = ["NBA", "Turkish Basketbol Super Ligi", "Spanish Liga ACB"],
+        [Sport.Voleybol] = ["Turkish Volleyball League"],
     };
 
     private IEnumerable<string> LeagueSuggestions()
@@ -1295,8 +1295,8 @@ public class Teams : ComponentBase, IDisposable
     {
         // A new team starts in the sport currently filtered, or football when the filter shows
         // all. It begins with one empty row using that sport's first position.
-        var branşKod = Enum.TryParse<JalvaVik.Domain.Sport>(sportFilter, out var fs) ? fs : JalvaVik.Domain.Sport.Futbol;
-        taslak = new JalvaVik.Domain.Team { Sport = branşKod };
+        var branşKod = Enum.TryParse<Sport>(sportFilter, out var fs) ? fs : Sport.Futbol;
+        taslak = new Team { Sport = branşKod };
         taslakOyuncular =
         [
             new OyuncuSatiri { Mevki = Mevkiler[branşKod][0] },
@@ -1317,7 +1317,7 @@ public class Teams : ComponentBase, IDisposable
     {
         if (secili is null) return;
         await LoadPlayers();
-        taslak = new JalvaVik.Domain.Team
+        taslak = new Team
         {
             Id = secili.Id,
             Name = secili.Name,
@@ -1374,7 +1374,7 @@ public class Teams : ComponentBase, IDisposable
         return temiz.ToUpper(TrKultur);
     }
 
-    private void BransSec(JalvaVik.Domain.Sport s)
+    private void BransSec(Sport s)
     {
         if (taslak is null) return;
         taslak.Sport = s;
@@ -1570,7 +1570,7 @@ public class Teams : ComponentBase, IDisposable
     /// </summary>
     private void OnImportSportPicked(ChangeEventArgs e)
     {
-        if (Enum.TryParse<JalvaVik.Domain.Sport>(e.Value?.ToString(), out var s)) importSport = s;
+        if (Enum.TryParse<Sport>(e.Value?.ToString(), out var s)) importSport = s;
         leagues.Clear();
         selectedLeague = "";
         foundTeams.Clear();

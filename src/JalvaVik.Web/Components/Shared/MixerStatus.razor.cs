@@ -7,8 +7,10 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
+using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Infrastructure.Services;
+using JalvaVik.Web.Services;
 using static JalvaVik.Web.ConsoleChrome;
 
 /// <summary>
@@ -16,22 +18,22 @@ using static JalvaVik.Web.ConsoleChrome;
 /// bind straight into the Cfg object the parent passed in, so they are visible there before any
 /// save.
 /// </summary>
-public class MixerStatus : ComponentBase, System.IDisposable
+public class MixerStatus : ComponentBase, IDisposable
 {
     [Parameter, EditorRequired]
-    public JalvaVik.Domain.SceneConfig Cfg { get; set; } = default!;
+    public SceneConfig Cfg { get; set; } = default!;
 
     [Parameter]
     public EventCallback<bool> OnStatusChanged { get; set; }
 
     [Inject]
-    private Microsoft.EntityFrameworkCore.IDbContextFactory<JalvaVik.Infrastructure.Data.JalvaVikDbContext> DbFactory { get; set; } = default!;
+    private IDbContextFactory<JalvaVikDbContext> DbFactory { get; set; } = default!;
 
     [Inject]
-    private JalvaVik.Infrastructure.Services.MixerControlService Mixer { get; set; } = default!;
+    private MixerControlService Mixer { get; set; } = default!;
 
     [Inject]
-    private JalvaVik.Web.Services.ILocalization L { get; set; } = default!;
+    private ILocalization L { get; set; } = default!;
 
     private bool open;
     private bool busy;

@@ -83,11 +83,7 @@ public partial class Localization : ILocalization
         CultureChanged?.Invoke();
     }
 
-    public string T(string key)
-    {
-        var resolved = Lookup(key);
-        return resolved ?? key;
-    }
+    public string T(string key) => Lookup(key) ?? key;
 
     public string T(string key, params object[] args)
     {

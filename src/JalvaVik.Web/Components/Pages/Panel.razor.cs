@@ -441,7 +441,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         lastEvent = new LastEvent($"{OlayEtiket(o)}{(pl != null ? " · " + pl.Name : "")}", selPlayerSide == 0, 0);
     }
 
-    // ---------- #264 Maç olayı masası ----------
+    // ---------- Maç olayı masası ----------
 
     /// <summary>Disiplin kaydı — sarı/kırmızı kart.</summary>
     private async Task DeskCard(Player p, int side, string type)

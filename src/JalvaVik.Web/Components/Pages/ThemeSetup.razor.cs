@@ -24,11 +24,10 @@ public class ThemeSetup : ComponentBase, IDisposable
     private string anim = "kayarak";
     private List<Domain.Team> takimlar = new();
 
-    // Varsayılanlar = wireframe
-    private string accent = "#e11d1d";
-    private string panel = "#0e1726";
-    private string text = "#ffffff";
-    private string muted = "#9fb3cc";
+    private string accent = DefAccent;
+    private string panel = DefPanel;
+    private string text = DefText;
+    private string muted = DefMuted;
     /// <summary>
     /// "" is the Inter choice; OnizlemeFont treats every unknown value the same way.
     /// </summary>
@@ -41,7 +40,7 @@ public class ThemeSetup : ComponentBase, IDisposable
     private int temaTakimId;
 
     /// <summary>
-    /// These must match the initial field values above; ResetDefaults restores them.
+    /// The initial colours above; ResetDefaults restores them.
     /// </summary>
     private const string DefAccent = "#e11d1d";
     private const string DefPanel = "#0e1726";

@@ -1,14 +1,11 @@
 namespace JalvaVik.Infrastructure.Services;
 
 /// <summary>
-/// Three states numbered in declaration order; Exists and Adopted are the bind prompt's names for
-/// Bound and Match.
+/// Three states; the members are listed without values, so their numbers follow declaration order.
 /// </summary>
 public enum ObsBindState
 {
     Bound,
     Match,
     Missing,
-    Exists = Bound,
-    Adopted = Match,
 }

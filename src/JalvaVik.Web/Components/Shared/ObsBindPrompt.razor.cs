@@ -328,22 +328,22 @@ public class ObsBindPrompt : ComponentBase, IDisposable
 
     private static string DurumIkon(ObsBindState s) => s switch
     {
-        ObsBindState.Exists => "✓",
-        ObsBindState.Adopted => "⟲",
+        ObsBindState.Bound => "✓",
+        ObsBindState.Match => "⟲",
         _ => "+"
     };
 
     private static string DurumRenk(ObsBindState s) => s switch
     {
-        ObsBindState.Exists => "#2fd06a",
-        ObsBindState.Adopted => "#5aa2ff",
+        ObsBindState.Bound => "#2fd06a",
+        ObsBindState.Match => "#5aa2ff",
         _ => "#ffd25e"
     };
 
     private string DurumIpucu(ObsBindState s) => s switch
     {
-        ObsBindState.Exists => L.T("obsbind.durum_bagli"),
-        ObsBindState.Adopted => L.T("obsbind.durum_eslesti"),
+        ObsBindState.Bound => L.T("obsbind.durum_bagli"),
+        ObsBindState.Match => L.T("obsbind.durum_eslesti"),
         _ => L.T("obsbind.durum_eksik")
     };
 
@@ -379,7 +379,7 @@ public class ObsBindPrompt : ComponentBase, IDisposable
                 {
                     // Only name-matched (Adopted) windows count as newly bound. Windows already
                     // bound (Exists) are not counted.
-                    if (b.State == ObsBindState.Adopted) bound++;
+                    if (b.State == ObsBindState.Match) bound++;
                     // Every window gets its source name, even in bind-only mode. A missing window
                     // records the name it will use, although no source is created.
                     b.Window.ObsSourceName = b.SourceName;

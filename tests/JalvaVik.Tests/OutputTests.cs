@@ -24,7 +24,7 @@ public class OutputTests
     public async Task An_output_that_registers_after_a_take_gets_the_state_then_the_take_without_entry_animation()
     {
         await using var app = new AppFactory();
-        await app.Services.GetRequiredService<GraphicsBroadcaster>().Take(new GraphicCommand("scoreboard-1", "Scoreboard", new { homeScore = 2 }));
+        await app.Services.GetRequiredService<GraphicsBroadcaster>().TakePersistent(new GraphicCommand("scoreboard-1", "Scoreboard", new { homeScore = 2 }));
         var outputs = app.Services.GetRequiredService<OutputStateService>();
 
         var (output, log) = await Connect(app);

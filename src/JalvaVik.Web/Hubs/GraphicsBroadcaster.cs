@@ -65,12 +65,6 @@ public class GraphicsBroadcaster
         return Outputs.SendAsync("Update", instanceId, data);
     }
 
-    /// <summary>Alias for TakePersistent.</summary>
-    public Task Take(GraphicCommand cmd) => TakePersistent(cmd);
-
-    /// <summary>Alias for ClearPersistent.</summary>
-    public Task Clear(string instanceId, bool animateOut = true) => ClearPersistent(instanceId, animateOut);
-
     /// <summary>Wipes every persistent layer on every output and forgets the
     /// current lineup team.</summary>
     public Task ClearAll()

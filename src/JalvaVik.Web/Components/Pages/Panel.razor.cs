@@ -740,7 +740,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
         // Saved before taking so the stored match matches what goes on air.
         await Persist();
         var data = ScoreData();
-        await Broadcaster.Take(new GraphicCommand(Inst, "Scoreboard", data, true));
+        await Broadcaster.TakePersistent(new GraphicCommand(Inst, "Scoreboard", data, true));
         // Set only after the take, so PushIfOnAir cannot send an update for a graphic not yet
         // shown.
         onAir = true;
@@ -750,7 +750,7 @@ public partial class Panel : ComponentBase, IAsyncDisposable
 
     private async Task Clear()
     {
-        await Broadcaster.Clear(Inst, true);
+        await Broadcaster.ClearPersistent(Inst, true);
         onAir = false;
     }
 

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace JalvaVik.Web.Services;
 
 public interface ILocalization

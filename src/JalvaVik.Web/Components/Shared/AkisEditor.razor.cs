@@ -1,13 +1,9 @@
 using System.Web;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Web.Services;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
 using static JalvaVik.Web.Services.RundownData;
 using System.Globalization;
 

@@ -7,7 +7,6 @@ using JalvaVik.Domain;
 using JalvaVik.Infrastructure.Services;
 using JalvaVik.Web.Components.Layout;
 using JalvaVik.Web.Components.Shared;
-using System.Text.Json;
 using JalvaVik.Infrastructure.Data;
 using JalvaVik.Web.Hubs;
 using static JalvaVik.Web.Services.RundownData;

@@ -972,7 +972,7 @@ public partial class LayoutDesigner : ComponentBase, IAsyncDisposable
         b.CloseElement();
 
         b.OpenElement(15, "span");
-        b.AddAttribute(16, "style", "flex:1");
+        b.AddAttribute(16, "style", ConsoleChrome.NavSpacer);
         b.CloseElement();
 
         b.OpenElement(18, "span");
